@@ -1,0 +1,29 @@
+using Android.App;
+using Android.Content;
+using Android.Views.InputMethods;
+using Selsavia.Helpers;
+
+namespace Selsavia.Droid.Helpers
+{
+    public class AndroidKeyboardHelper : IKeyboardHelper
+    {
+        /// <summary>
+        /// Hides the soft keyboard and clears focus. Does nothing unless the input method manager
+        /// is available and Application.Context is an Activity.
+        /// </summary>
+        public void HideKeyboard()
+        {
+            var context = Application.Context;
+            var inputMethodManager = context.GetSystemService(Context.InputMethodService) as InputMethodManager;
+
+            if (inputMethodManager != null && context is Activity)
+            {
+                var activity = context as Activity;
+                // The token is null when no view has focus.
+                var token = (context as Activity).CurrentFocus?.WindowToken;
+                inputMethodManager.HideSoftInputFromWindow(token, HideSoftInputFlags.None);
+                activity.Window.DecorView.ClearFocus();
+            }
+        }
+    }
+}

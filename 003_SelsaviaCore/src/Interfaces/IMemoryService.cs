@@ -1,0 +1,10 @@
+namespace Selsavia.Core.Interfaces
+{
+    /// <summary>
+    /// Returns a snapshot of device memory.
+    /// </summary>
+    public interface IMemoryService
+    {
+        MemoryInfo GetInfo();
+    }
+}

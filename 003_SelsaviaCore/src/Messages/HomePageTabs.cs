@@ -1,0 +1,13 @@
+namespace Selsavia.Core.Messages
+{
+    /// <summary>
+    /// Tabs of the home page.
+    /// </summary>
+    public enum HomePageTabs
+    {
+        Passage,
+        Community,
+        VideoWall,
+        Profile
+    }
+}
