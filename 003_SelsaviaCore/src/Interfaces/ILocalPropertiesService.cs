@@ -50,6 +50,11 @@ namespace Selsavia.Core.Interfaces
         Task SetGifsDisabled(bool setting);
 
         /// <summary>
+        /// Stores whether the user agreed to analytics when registering.
+        /// </summary>
+        Task SetHasAnalyticsEnabled(bool enabled);
+
+        /// <summary>
         /// The notification token is kept locally so registration can reuse it.
         /// </summary>
         bool IsThereNotificationToken();

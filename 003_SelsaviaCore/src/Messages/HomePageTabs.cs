@@ -8,6 +8,11 @@ namespace Selsavia.Core.Messages
         Passage,
         Community,
         VideoWall,
-        Profile
+        Profile,
+        More,
+        ReadingTab = Passage,
+        CommunityTab = Community,
+        VideoWallTab = VideoWall,
+        ProfileTab = Profile
     }
 }

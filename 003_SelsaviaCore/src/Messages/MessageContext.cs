@@ -1,14 +1,17 @@
 namespace Selsavia.Core.Messages
 {
     /// <summary>
-    /// Part of the app a message comes from.
+    /// Page a popup message is meant for; each page shows only the messages for it.
     /// </summary>
     public enum MessageContext
     {
-        Passage,
-        SignIn,
-        Review,
+        HomePage,
+        RegistrationMessage,
+        ReviewPage,
         VideoWall,
-        Community
+        Community,
+        CommunityRegistration,
+        GroupCreate,
+        CommunityGroupAdminPage
     }
 }

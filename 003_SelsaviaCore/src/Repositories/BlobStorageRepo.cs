@@ -1,7 +1,6 @@
 using Selsavia.Core.Interfaces;
 using Selsavia.Core.Messages;
 using Selsavia.Core.Models;
-using Selsavia.Core.Utilities;
 using Microsoft.Azure.Storage;
 using Microsoft.Azure.Storage.Blob;
 using MvvmCross.Plugin.Messenger;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Selsavia.Core.Interfaces;
 using Selsavia.Core.Messages;
 using Selsavia.Core.Models;
-using Selsavia.Core.Utilities;
 using Selsavia.Core.ViewModels;
 using Microsoft.AppCenter.Crashes;
 using MvvmCross.Plugin.Messenger;

@@ -7,5 +7,9 @@ namespace Selsavia.CommonDatas.Enums
         /// </summary>
         OpenedTheApp = 1,
         SharedVideo = 2,
+        // Recorded at most once a day; the day's practice drives the streaks.
+        Practice = 3,
+        IndividualPassageCompleted = 4,
+        App_open = OpenedTheApp,
     }
 }

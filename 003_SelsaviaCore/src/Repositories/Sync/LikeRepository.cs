@@ -1,9 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Selsavia.Core.Interfaces;
-using Selsavia.Core.Interfaces.Repositories;
 using Selsavia.Core.Interfaces.SyncRepositories;
-using Selsavia.Core.Interfaces.Services;
 using Selsavia.Core.Models;
 using Selsavia.Core.Repositories.Sync.Parent;
 using Selsavia.CommonDatas;

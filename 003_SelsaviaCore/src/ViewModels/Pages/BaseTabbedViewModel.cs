@@ -10,7 +10,6 @@ using Plugin.Connectivity;
 using MvvmCross.Commands;
 using Xamarin.Essentials;
 using Selsavia.CommonDatas;
-using Selsavia.Core.Utils;
 using static Microsoft.AppCenter.Crashes.Crashes;
 
 namespace Selsavia.Core.ViewModels.Pages

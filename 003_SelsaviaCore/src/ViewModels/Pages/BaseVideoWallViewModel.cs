@@ -483,7 +483,7 @@ namespace Selsavia.Core.ViewModels.Pages
                     {
                         if (!videosToShow.Any(vid => vid.Id == localThumb.Id))
                         {
-                            videosToShow.Insert(0, new VideoPreview(localThumb, _likeRepository, showGif: ShowGifs, initialize: false) { SoundOn = SoundOn });
+                            videosToShow.Insert(0, new VideoPreview(localThumb, _likeRepository, showGif: ShowGifs) { SoundOn = SoundOn });
                         }
                     }
                 }
@@ -499,14 +499,14 @@ namespace Selsavia.Core.ViewModels.Pages
                 //Replace
                 if (videosToShow.Any())
                 {
-                    PreviewsGroupsVM.PreviewsGroups[0] = (new VideoPreviewGroup(name: "Today", videoPreviews: videosToShow, canLoadMore));
+                    PreviewsGroupsVM.PreviewsGroups[0] = (new VideoPreviewGroup(name: "Today", videoList: videosToShow, canLoadMore));
                 }
                 else
                 {
                     // An empty result is shown as one empty-state preview instead of an empty
                     // group.
                     videosToShow.Add(new VideoPreview(true));
-                    PreviewsGroupsVM.PreviewsGroups[0] = (new VideoPreviewGroup(name: "Today", videoPreviews: videosToShow, canLoadMore));
+                    PreviewsGroupsVM.PreviewsGroups[0] = (new VideoPreviewGroup(name: "Today", videoList: videosToShow, canLoadMore));
                 }
 
                 _progressiveLoad = true;
@@ -631,7 +631,7 @@ namespace Selsavia.Core.ViewModels.Pages
                                 todayPreviews.Add(remoteVideoPreviews[i]);
                             }
                             PreviewsGroupsVM.PreviewsGroups.Add(new VideoPreviewGroup(name: _languageConverter.Convert("lblVideoWallHeaderYesterday"),
-                                                                                           videoPreviews: todayPreviews, true));
+                                                                                           videoList: todayPreviews, true));
 
                             // Placeholder previews with no model are removed from today once
                             // yesterday exists. Indexes are looked up again before each removal
@@ -743,7 +743,7 @@ namespace Selsavia.Core.ViewModels.Pages
         protected void InsertLocalThumbnail(VideoDetail newVideo)
         {
             int insertPos = 0;
-            VideoPreview newPrev = new VideoPreview(newVideo, _likeRepository, showGif: ShowGifs, initialize: false);
+            VideoPreview newPrev = new VideoPreview(newVideo, _likeRepository, showGif: ShowGifs);
             // A group made only of placeholders is replaced by a fresh group that holds just the
             // new preview.
             if (!PreviewsGroupsVM.PreviewsGroups[0].Any() || PreviewsGroupsVM.PreviewsGroups[0].All(p => p.Model == null))
@@ -777,7 +777,7 @@ namespace Selsavia.Core.ViewModels.Pages
             // old one is muted and stopped first so that it does not keep playing.
             if (message.Success && PreviewsGroupsVM.PreviewsGroups[0].Any(pre => pre.Id == newVideo.Id))
             {
-                VideoPreview newPreview = new VideoPreview(newVideo, _likeRepository, showGif: ShowGifs, initialize: false)
+                VideoPreview newPreview = new VideoPreview(newVideo, _likeRepository, showGif: ShowGifs)
                 {
                     SoundOn = SoundOn
                 };

@@ -254,7 +254,7 @@ namespace Selsavia.Core.ViewModels.Pages
                 OnDeleteGroupCommand)
             )
             {
-                Context = MessageContext.Community
+                Context = MessageContext.CommunityGroupAdminPage
             }
             );
         }
@@ -388,7 +388,7 @@ namespace Selsavia.Core.ViewModels.Pages
                 TakePhotoCommand)
             )
             {
-                Context = MessageContext.Community
+                Context = MessageContext.CommunityGroupAdminPage
             }
             );
             // The popup is published before the media plugin is initialised, so a choice made very
@@ -409,7 +409,7 @@ namespace Selsavia.Core.ViewModels.Pages
                 )
             )
             {
-                Context = MessageContext.Community
+                Context = MessageContext.CommunityGroupAdminPage
             }
             );
         }

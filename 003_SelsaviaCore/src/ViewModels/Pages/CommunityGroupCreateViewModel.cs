@@ -261,7 +261,7 @@ namespace Selsavia.Core.ViewModels.Pages
             // TakePhotoCommand.
             _messenger.Publish(new TwoChoicePopupMessage(this, new TwoChoicePopupViewModel(_languageConverter.Convert("lblPickOrTakeTitle"), _languageConverter.Convert("lblCancel"), _languageConverter.Convert("btnGallery"), _languageConverter.Convert("btnCamera"), PickPhotoCommand, TakePhotoCommand))
             {
-                Context = MessageContext.Community
+                Context = MessageContext.GroupCreate
             });
             // The media plugin is initialised after the popup is published, before the user can
             // pick an option.

@@ -19,7 +19,7 @@ namespace Selsavia.Core.ViewModels.Pages
         private ICommunityGroupRepo _communityGroupRepo;
         private CommunityGroupViewModel _communityGroupVM;
 
-        public static BaseVideoWallViewModel Instance { get; private set; }
+        public static CommunityGroupVideoWallViewModel Instance { get; private set; }
 
         public CommunityGroupViewModel CommunityGroupVM
         {

@@ -12,7 +12,6 @@ using Selsavia.Core.Messages;
 using Selsavia.Core.Interfaces;
 using Microsoft.AppCenter.Crashes;
 
-using qd = Selsavia.Core.Settings.Qd;
 
 namespace Selsavia.Core.ViewModels.Pages
 {

@@ -14,10 +14,7 @@ using MvvmCross.Commands;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
-using static Selsavia.CommonDatas.CommonDatas;
 
-using qd = Selsavia.Core.Settings.Qd;
-using qc = Selsavia.Core.Settings.Const;
 
 namespace Selsavia.Core.ViewModels.Pages
 {

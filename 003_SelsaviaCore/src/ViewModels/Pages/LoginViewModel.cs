@@ -207,7 +207,7 @@ namespace Selsavia.Core.ViewModels.Pages
                         _languageConverter.Convert("lblCancelRegistering"),
                         new MvxCommand(() => ProcedeToRegistration(user)),
                         new MvxCommand(SwitchAccount)))
-                    { Context = MessageContext.SignIn });
+                    { Context = MessageContext.RegistrationMessage });
                 }
             }
             else
@@ -284,7 +284,7 @@ namespace Selsavia.Core.ViewModels.Pages
                         _languageConverter.Convert("lblCancelRegistering"),
                         new MvxCommand(() => ProcedeToRegistration(user)),
                         new MvxCommand(SwitchAccount)))
-                    { Context = MessageContext.SignIn });
+                    { Context = MessageContext.RegistrationMessage });
                 }
             }
             else

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Selsavia.Core.Interfaces;
 using Selsavia.Core.Messages;
 using Selsavia.Core.Repositories;
-using Selsavia.Core.Settings;
 using Selsavia.Core.ViewModels.Bible;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
@@ -15,21 +14,6 @@ using qd = Selsavia.Core.Models;
 
 namespace Selsavia.Core.ViewModels.Pages
 {
-    /// <summary>
-    /// Steps of the recording flow, in order: Idle, PreparingToRecord, CountdownToRecord,
-    /// RecordRequested, Recording, FinishedRecording.
-    /// </summary>
-    public enum RecordingStatus
-    {
-        Idle,
-        RecordRequested,
-        PreparingToRecord,
-        CountdownToRecord,
-        Recording,
-        FinishedRecording
-
-    }
-
     public class RecordViewModel : MvxViewModel
     {
         INavigationController _navigationController;
@@ -74,7 +58,7 @@ namespace Selsavia.Core.ViewModels.Pages
             {
                 // _bible may be null, in which case a null id is passed on.
                 Reading r = await _bibleRepo.GetTodaysVerse(_bible?.Id);
-                if (r.Status == GetReadingResult.Okay)
+                if (r.Status == VerseStatus.OK)
                 {
                     Verses = r.Verse.Content;
                     Copyright = r.Verse.Copyright;

@@ -10,6 +10,8 @@ namespace Selsavia.Core.ViewModels.Pages
         CountdownToRecord,
         RecordRequested,
         Recording,
-        FinishedRecording
+        FinishedRecording,
+        Inactive = Idle,
+        Starting = RecordRequested
     }
 }

@@ -288,7 +288,7 @@ namespace Selsavia.Core.ViewModels.Pages
             }
             else
             {
-                _messenger.Publish(new DismissPopupMessage(this, new DismissPopupViewModel(_languageConverter.Convert("lblUploadFailedTitle"), _languageConverter.Convert("lblUploadFailedMessage"), _languageConverter.Convert("lblUploadFailedOk"))));
+                _messenger.Publish(new DismissPopupMessage(this, new DismissPopupViewModel(_languageConverter.Convert("lblUploadFailedTitle"), _languageConverter.Convert("lblUploadFailedMessage"), _languageConverter.Convert("lblUploadFailedOk"))) { Context = MessageContext.ReviewPage });
                 // Re-enables posting so the user can retry after a failed upload.
                 _canPostVideo = true;
                 this.LogEvent("Video_Review_FailedPosted", "VideoID", obj?.Video?.Id);

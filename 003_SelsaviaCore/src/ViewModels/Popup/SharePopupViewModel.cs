@@ -109,7 +109,7 @@ namespace Selsavia.Core.ViewModels.Popup
                 // stays true and CanShare keeps returning false.
                 IsDownloading = true;
                 // A fresh GUID tag is used on every call, so each share starts its own download.
-                var path = await videoDownloadRepo.DownloadVideo(Video, parts: 1, tag: Guid.NewGuid().ToString());
+                var path = await videoDownloadRepo.DownloadVideo(Video, numberOfRetries: 1, downloadId: Guid.NewGuid().ToString());
                 IsDownloading = false;
                 if (!String.IsNullOrEmpty(path))
                 {

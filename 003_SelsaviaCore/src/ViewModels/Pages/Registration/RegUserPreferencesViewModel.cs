@@ -367,7 +367,7 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
 
         protected override void Close()
         {
-            NavigationController.Close(this);
+            _navigationController.Close(this);
         }
 
         /// <summary>

@@ -14,7 +14,6 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Selsavia.Core.ViewModels.Popup;
 using System.Timers;
-using Core.Utils;
 
 namespace Selsavia.Core.ViewModels.Pages.Tabs
 {
@@ -106,7 +105,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
                                               _languageConverter.Convert("btnDiscardVideo"),
                                               OpenSavedVideoCommand,
                                               DiscardSavedVideoCommand))
-                { Context = MessageContext.Passage });
+                { Context = MessageContext.HomePage });
             }
         }
 
@@ -129,7 +128,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
                                               _languageConverter.Convert("btnAlreadySignIn"),
                                               SignupCommand,
                                               LoginCommand))
-                { Context = MessageContext.Passage });
+                { Context = MessageContext.HomePage });
             }
         }
 

@@ -8,7 +8,6 @@ using Selsavia.Core.Interfaces;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Selsavia.CommonDatas.Datas;
 using Selsavia.Core.Messages;
 using Selsavia.Core.ViewModels.Popup;
 
@@ -62,7 +61,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs.VideoWall
 
             var languageConverter = Mvx.IoCProvider.Resolve<Interfaces.ILanguageConverter>();
             var videoDownloader = Mvx.IoCProvider.Resolve<Interfaces.IRecordedVideoRepo>();
-            _messenger.Publish(new ReportPopupMessage(this, new ReportPopupViewModel(cloudService, languageConverter, videoDownloader, msg.ItemReportedId)));
+            _messenger.Publish(new ReportPopupMessage(this, new ReportPopupViewModel(_cloudService, languageConverter, videoDownloader, msg.ItemReportedId)));
         }
 
         /// <summary>

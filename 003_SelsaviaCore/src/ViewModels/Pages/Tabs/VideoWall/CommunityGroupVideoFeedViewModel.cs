@@ -27,7 +27,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs.VideoWall
         /// </summary>
         protected override void Close()
         {
-            navigationService.Close(this);
+            NavigationService.Close(this);
             CommunityGroupVideoWallViewModel.Instance.SetPageIsVisible();
         }
     }
