@@ -1,5 +1,4 @@
 using Selsavia.Core;
-using Selsavia.Core.Constants;
 using Selsavia.Core.Interfaces;
 using Selsavia.Core.Messages;
 using Selsavia.Interfaces;
@@ -52,7 +51,7 @@ namespace Selsavia
                 }
                 else
                 {
-                    HomePage.StartupTabRequested = HomePageTabs.More;
+                    HomePage.StartupTabRequested = HomePageTabs.Community;
                 }
             }
             catch (Exception ex)

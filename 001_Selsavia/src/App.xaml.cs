@@ -16,6 +16,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Selsavia.CommonDatas.Enums;
 
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
+
 namespace Selsavia
 {
     public partial class App : MvxFormsApplication
@@ -49,29 +51,12 @@ namespace Selsavia
                 // path matches; the id comes from the query text instead.
                 if (uriStr.Equals(AppLinkCommunityInviteUri.RemoveQueryStringFromUri().Trim('/')))
                 {
-                    var externalActionProcessor = Mvx.IoCProvider.Resolve<IExternalActionProcessor>();
-                    var communityRepo = Mvx.IoCProvider.Resolve<ICommunityGroupRepo>();
-                    var messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
-
-                    if (messenger == null)
-                    {
-                        messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
-                    }
-
                     // Removing every "id=" leaves the raw query value as the invite id, e.g.
                     // "id=42" gives "42". An empty query gives an empty id.
                     var inviteid = data.Replace("id=", string.Empty);
-                    // The lookup, invitation action and refresh run off the calling thread;
-                    // exceptions inside this task do not reach the catch below.
-                    Task.Run(async () =>
-                    {
-                        var community = await communityRepo.GetCommunityById(inviteid);
-                        messenger.Publish(new OpenTabModel(nameof(CommunityPage), community));
-
-                        await externalActionProcessor.ApplyAction(ExternalActionType.Community_Invitation, inviteid);
-
-                        messenger.Publish(new RefreshModel(nameof(CommunitiesPage)));
-                    });
+                    // The invitation is stored and the community tab shown off the calling thread;
+                    // HandleDeepLink reports its own exceptions.
+                    Task.Run(() => ((App)Current).HandleDeepLink(inviteid));
                 }
             }
             catch (Exception ex)

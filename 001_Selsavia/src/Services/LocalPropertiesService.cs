@@ -22,6 +22,7 @@ namespace Selsavia.Services
         public const string LocationSharingPreference = "locationSharingPreference";
         public const string GifsDisabled = "gifsDisabled";
         public const string NotificationToken = "notificationToken";
+        public const string HasAnalyticsEnabled = "hasAnalyticsEnabled";
 
         /// <summary>
         /// A user counts as logged in only while the LoggedWith key exists, whatever value it
@@ -142,6 +143,12 @@ namespace Selsavia.Services
         public async Task SetLocationSharingPreference(bool preference)
         {
             Application.Current.Properties[LocationSharingPreference] = preference;
+            await Application.Current.SavePropertiesAsync();
+        }
+
+        public async Task SetHasAnalyticsEnabled(bool enabled)
+        {
+            Application.Current.Properties[HasAnalyticsEnabled] = enabled;
             await Application.Current.SavePropertiesAsync();
         }
 

@@ -276,6 +276,8 @@ namespace Selsavia.Core.Services
                 [username.Contains("@") ? "email" : "username"] = username,
                 ["password"] = password
             };
+            // A new session: an old (possibly expired) token is not sent along.
+            Client.CurrentUser = null;
             var result = await Client.InvokeApiAsync<Dictionary<string, string>, AuthorizationResult>("SignIn", body, HttpMethod.Post, null);
             if (string.IsNullOrEmpty(result.Error) && !string.IsNullOrEmpty(result.AuthToken))
             {

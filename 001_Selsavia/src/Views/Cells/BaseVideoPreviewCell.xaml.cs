@@ -1,6 +1,7 @@
 using System;
 using Selsavia.Core.ViewModels;
 using Selsavia.Core.ViewModels.Pages;
+using Selsavia.Core.ViewModels.Pages.Tabs;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -74,6 +75,14 @@ namespace Selsavia.Views.Cells
         protected override void IncrementStartingIndex()
         {
             CommunityGroupVideoWallViewModel.Instance.StartingIndex++;
+        }
+    }
+
+    public class VideoPreviewCell : BaseVideoPreviewCell
+    {
+        protected override void IncrementStartingIndex()
+        {
+            VideoWallTabViewModel.Instance.StartingIndex++;
         }
     }
 }

@@ -1,4 +1,3 @@
-using CarouselView.FormsPlugin.Abstractions;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -89,18 +88,16 @@ namespace Selsavia.Views.Cells
 
         // Methods
 
-        private CarouselView.FormsPlugin.Abstractions.CarouselView GenerateCarousel()
+        private Xamarin.Forms.CarouselView GenerateCarousel()
         {
-            var carouselView = new CarouselView.FormsPlugin.Abstractions.CarouselView();
+            var carouselView = new Xamarin.Forms.CarouselView();
             carouselView.BackgroundColor = Color.Transparent;
-            carouselView.ItemWidth = 90;
-            carouselView.ItemHeight = 90;
-            carouselView.EnableSwipe = false;
+            carouselView.HeightRequest = 90;
+            carouselView.IsSwipeEnabled = false;
             // The later assignment wins, so swiping ends up enabled.
-            carouselView.EnableSwipe = true;
-            carouselView.InterPageSpacing = 20;
+            carouselView.IsSwipeEnabled = true;
+            carouselView.ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Horizontal) { ItemSpacing = 20 };
             carouselView.HorizontalOptions = LayoutOptions.FillAndExpand;
-            carouselView.ShowArrows = false;
             
             DataTemplate dataTemplate = GenerateChurchItemDataTemplate();
             carouselView.ItemTemplate = dataTemplate;

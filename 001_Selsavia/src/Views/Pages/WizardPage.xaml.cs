@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 using CarouselView.FormsPlugin.Abstractions;
 
-using Selsavia.ViewModels.Pages;
 
 using MvvmCross.Forms.Presenters.Attributes;
 using MvvmCross.Forms.Views;

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using Selsavia.Core.ViewModels.Popup;
 namespace Selsavia.Views.Popups
 {   
-    [XamlFilePath("Views/Popups/SharePopup.xaml")]
     public partial class SharePopup : Grid
     {
         /// <summary>

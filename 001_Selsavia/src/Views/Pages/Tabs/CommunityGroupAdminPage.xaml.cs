@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Selsavia.Core.Helpers;
 using Selsavia.Core.Messages;
 using Selsavia.Core.Models;
 using Selsavia.Core.ViewModels.Pages;

@@ -1,4 +1,3 @@
-using Selsavia.Core.ViewModels.Tabs;
 using MvvmCross.Forms.Presenters.Attributes;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

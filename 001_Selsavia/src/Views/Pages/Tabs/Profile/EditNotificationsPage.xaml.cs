@@ -9,8 +9,7 @@ namespace Selsavia.Views.Pages.Tabs.Profile
 	using MvvmCross.Plugin.Messenger;
 	using MvvmCross.ViewModels;
 	using Xamarin.Essentials;
-	using Conversion;
-	using Core.Messages;
+		using Core.Messages;
 	using Popups;
 
 	[XamlCompilation(XamlCompilationOptions.Compile)]

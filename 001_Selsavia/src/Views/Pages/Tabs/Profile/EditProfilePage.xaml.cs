@@ -5,7 +5,6 @@ using MvvmCross.Commands;
 using MvvmCross.Forms.Views;
 using MvvmCross.Plugin.Messenger;
 using Selsavia.Views.Popups;
-using Selsavia.CommonDatas.DatabaseOperations;
 using Xamarin.Forms;
 
 namespace Selsavia.Views.Pages.Tabs.Profile

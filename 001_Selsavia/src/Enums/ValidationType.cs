@@ -1,0 +1,11 @@
+namespace Selsavia.Enums
+{
+    public enum ValidationType
+    {
+        Name,
+        Username,
+        Email,
+        Password,
+        Match
+    }
+}
