@@ -3,6 +3,8 @@ using Android.Content;
 using Android.Views.InputMethods;
 using Selsavia.Helpers;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Selsavia.Droid.Helpers.AndroidKeyboardHelper))]
+
 namespace Selsavia.Droid.Helpers
 {
     public class AndroidKeyboardHelper : IKeyboardHelper

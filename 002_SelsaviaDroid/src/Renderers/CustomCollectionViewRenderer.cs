@@ -1,3 +1,4 @@
+[assembly: Xamarin.Forms.Platform.Android.ExportRenderer(typeof(Selsavia.CustomControls.CustomCollectionView), typeof(Selsavia.Droid.Renderers.CustomCollectionViewRenderer))]
 namespace Selsavia.Droid.Renderers
 {
     using System;

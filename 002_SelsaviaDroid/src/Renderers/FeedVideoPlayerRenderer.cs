@@ -2,7 +2,7 @@ using Android.Content;
 using Selsavia.Droid.Renderers;
 
 
-[assembly: Xamarin.Forms.Platform.Android.ExportRenderer(typeof(Selsavia.Controls.FeedVideoPlayer), typeof(FeedVideoPlayerRenderer))]
+[assembly: Xamarin.Forms.Platform.Android.ExportRenderer(typeof(Selsavia.Video.FeedVideoPlayer), typeof(FeedVideoPlayerRenderer))]
 namespace Selsavia.Droid.Renderers
 {
     using log = Serilog.Log;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Android.Content;
-using Selsavia.Controls;
 using Selsavia.Droid.Constants;
 using Selsavia.Droid.Renderers;
 using Selsavia.Droid.SourceHandlers;
@@ -12,7 +11,7 @@ using Xamarin.Forms.Platform.Android;
 using VideoView = Selsavia.Droid.Widget.VideoView;
 
 
-[assembly: Xamarin.Forms.Platform.Android.ExportRenderer(typeof(Selsavia.Controls.ReviewVideoPlayer), typeof(ReviewVideoPlayerRenderer))]
+[assembly: Xamarin.Forms.Platform.Android.ExportRenderer(typeof(Selsavia.Video.ReviewVideoPlayer), typeof(ReviewVideoPlayerRenderer))]
 namespace Selsavia.Droid.Renderers
 {
     using log = Serilog.Log;
