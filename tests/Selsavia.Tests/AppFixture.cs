@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AndroidStandIn;
+using Selsavia.CommonDatas;
+using Selsavia.Core.Interfaces;
 using MvvmCross;
 using Xamarin.Forms;
 using Xunit;
@@ -111,6 +113,43 @@ namespace Selsavia.Tests
             }
             await WaitUntil(() => Application.Current.MainPage.Navigation.NavigationStack.Any(p => p is Selsavia.Views.Pages.HomePage), "the home page");
             return await OnMain(() => Application.Current.MainPage.Navigation.NavigationStack.OfType<Selsavia.Views.Pages.HomePage>().First());
+        }
+
+        /// <summary>
+        /// Signs up a new user with the app's cloud service, then signs in on the login page as a user would; ends on home.
+        /// </summary>
+        public async Task<Selsavia.Core.Models.User> SignInNewUser(string password = "Secret-123")
+        {
+            await EnsureHome();
+            var cloud = Resolve<ICloudService>();
+            if (cloud.LoggedUser != null)
+            {
+                await OnMain(() => cloud.Logout());
+            }
+            var name = "user" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var result = await OnMain(() => cloud.SignUp(new System.Collections.Generic.Dictionary<string, string>
+            {
+                ["countryCode"] = "en-US", ["appLanguageCode"] = "en", ["bibleId"] = "71c6eab17ae5b667-01",
+                ["firstName"] = "Ann", ["surname"] = "Lee", ["username"] = name, ["email"] = name + "@example.org", ["password"] = password,
+            }));
+            Assert.Equal(SignUpResult.Success, result.ResultCode);
+            var login = await ShowLogin();
+            await OnMain(() =>
+            {
+                login.Username = name;
+                login.Password = password;
+            });
+            var ok = await OnMain(() => login.SignIn());
+            Assert.True(ok, $"sign-in: username valid {login.IsUsernameValid}, password valid {login.IsPasswordValid}");
+            await WaitUntil(() => ShownPage is Selsavia.Views.Pages.HomePage || ShownPage?.Parent?.Parent is Selsavia.Views.Pages.HomePage, "home after sign-in");
+            return cloud.LoggedUser;
+        }
+
+        public async Task<Selsavia.Core.ViewModels.Pages.LoginViewModel> ShowLogin()
+        {
+            await OnMain(() => Resolve<INavigationController>().ShowLogin());
+            var page = await WaitForPage<Selsavia.Views.Pages.LoginPage>();
+            return await OnMain(() => (Selsavia.Core.ViewModels.Pages.LoginViewModel)((BindableObject)page).BindingContext);
         }
 
         public static T Resolve<T>() where T : class => Mvx.IoCProvider.Resolve<T>();

@@ -241,8 +241,7 @@ namespace Selsavia.Core.ViewModels.Pages
         /// </summary>
         private bool ReloadUIIfNeeded()
         {
-            string newCode = _localPropertiesService.GetLanguageSelected();
-            if (_localPropertiesService.IsThereLangSelected() && _languageConverter.LastLanguageCodeUsed != newCode)
+            if (_localPropertiesService.IsThereLangSelected() && _languageConverter.LastLanguageCodeUsed != _localPropertiesService.GetLanguageSelected())
             {
                 if (CustomMvxAppStart<WizardViewModel>.Instance != null)
                 {
