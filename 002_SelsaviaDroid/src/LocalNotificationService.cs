@@ -35,7 +35,7 @@ namespace Selsavia.Droid
             long DAY_IN_MS = 1000 * 60 * 60 * 24;
 
             // how many miiliseconda has left for trigger alarm.
-            var triggerTime = (long)(notifyTime - DateTime.Now).TotalMilliseconds;
+            var triggerTime = (long)(notifyTime - DateTime.UtcNow).TotalMilliseconds;
 
             // Create an intent to the BroadCastReceiver. We will use the intent
             // to carry the notification information.

@@ -234,7 +234,7 @@ namespace Selsavia.Droid
         }
     }
 
-    // Handles links under /app/ and /app/communityinvite, over http and https, on links.example
+    // Handles links under /app/ and /app/communityinvite, over http and https, on open.scripture-app.example
     // and its subdomains, and sends each one on to the right screen.
     [SuppressMessage("Critical Code Smell", "S110:Inheritance tree of classes should not be too deep", Justification = "Android Inheretance tree")]
     [Activity(NoHistory = true)]
@@ -242,7 +242,7 @@ namespace Selsavia.Droid
         new[] { Android.Content.Intent.ActionView },
         Categories = new[] { Android.Content.Intent.CategoryBrowsable, Android.Content.Intent.CategoryDefault },
         DataScheme = "https",
-        DataHost = "*.links.example",
+        DataHost = "*.open.scripture-app.example",
         DataPath = "/app/",
         AutoVerify = true
     )]
@@ -250,7 +250,7 @@ namespace Selsavia.Droid
         new[] { Android.Content.Intent.ActionView },
         Categories = new[] { Android.Content.Intent.CategoryBrowsable, Android.Content.Intent.CategoryDefault },
         DataScheme = "http",
-        DataHost = "*.links.example",
+        DataHost = "*.open.scripture-app.example",
         DataPath = "/app/",
         AutoVerify = true
     )]
@@ -258,7 +258,7 @@ namespace Selsavia.Droid
         new[] { Android.Content.Intent.ActionView },
         Categories = new[] { Android.Content.Intent.CategoryBrowsable, Android.Content.Intent.CategoryDefault },
         DataScheme = "https",
-        DataHost = "*.links.example",
+        DataHost = "*.open.scripture-app.example",
         DataPath = "/app/communityinvite",
         AutoVerify = true
     )]
@@ -266,7 +266,7 @@ namespace Selsavia.Droid
         new[] { Android.Content.Intent.ActionView },
         Categories = new[] { Android.Content.Intent.CategoryBrowsable, Android.Content.Intent.CategoryDefault },
         DataScheme = "http",
-        DataHost = "*.links.example",
+        DataHost = "*.open.scripture-app.example",
         DataPath = "/app/communityinvite",
         AutoVerify = true
     )]
@@ -274,7 +274,7 @@ namespace Selsavia.Droid
         new[] { Android.Content.Intent.ActionView },
         Categories = new[] { Android.Content.Intent.CategoryBrowsable, Android.Content.Intent.CategoryDefault },
         DataScheme = "https",
-        DataHost = "links.example",
+        DataHost = "open.scripture-app.example",
         DataPath = "/app/",
         AutoVerify = true
     )]
@@ -282,7 +282,7 @@ namespace Selsavia.Droid
        new[] { Android.Content.Intent.ActionView },
        Categories = new[] { Android.Content.Intent.CategoryBrowsable, Android.Content.Intent.CategoryDefault },
        DataScheme = "http",
-       DataHost = "links.example",
+       DataHost = "open.scripture-app.example",
        DataPath = "/app/",
         AutoVerify = true
        )]
@@ -290,7 +290,7 @@ namespace Selsavia.Droid
         new[] { Android.Content.Intent.ActionView },
         Categories = new[] { Android.Content.Intent.CategoryBrowsable, Android.Content.Intent.CategoryDefault },
         DataScheme = "https",
-        DataHost = "links.example",
+        DataHost = "open.scripture-app.example",
         DataPath = "/app/communityinvite",
         AutoVerify = true
     )]
@@ -298,7 +298,7 @@ namespace Selsavia.Droid
         new[] { Android.Content.Intent.ActionView },
         Categories = new[] { Android.Content.Intent.CategoryBrowsable, Android.Content.Intent.CategoryDefault },
         DataScheme = "http",
-        DataHost = "links.example",
+        DataHost = "open.scripture-app.example",
         DataPath = "/app/communityinvite",
         AutoVerify = true
     )]

@@ -61,7 +61,13 @@ namespace Selsavia.Droid
 
             Mvx.IoCProvider.LazyConstructAndRegisterSingleton<ILocalPropertiesService, LocalPropertiesService>();
 
-            Mvx.IoCProvider.LazyConstructAndRegisterSingleton<ILoginProvider, DroidLoginProvider>();
+            // Init sets up the token store that every ILoginProvider call uses.
+            Mvx.IoCProvider.RegisterSingleton<ILoginProvider>(() =>
+            {
+                var loginProvider = new DroidLoginProvider();
+                loginProvider.Init(global::Android.App.Application.Context);
+                return loginProvider;
+            });
             Mvx.IoCProvider.LazyConstructAndRegisterSingleton<IAudioService, DroidAudioService>();
             Mvx.IoCProvider.LazyConstructAndRegisterSingleton<IShareService, ShareService>();
 

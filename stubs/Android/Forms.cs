@@ -265,6 +265,39 @@ namespace Xamarin.Forms
             }
         }
 
+        // A ListView's rows in view: from the row it was last scrolled to, as many as its height holds. Their cells are
+        // made from its template and rendered with the page, and reported appearing and disappearing as the device's list does.
+        private sealed class ListRows
+        {
+            public int First;
+            public bool Watched;
+            public readonly List<Cell> Shown = new List<Cell>();
+            public readonly Dictionary<object, Cell> Cells = new Dictionary<object, Cell>();
+        }
+
+        private static readonly ConditionalWeakTable<ListView, ListRows> _lists = new ConditionalWeakTable<ListView, ListRows>();
+
+        private static List<Cell> RowsInView(ListView list)
+        {
+            var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            var rows = _lists.GetOrCreateValue(list);
+            if (!rows.Watched)
+            {
+                rows.Watched = true;
+                list.ScrollToRequested += (s, e) => rows.First = Math.Max(0, items.GetGlobalIndexOfItem(((ITemplatedItemsListScrollToRequestedEventArgs)e).Item));
+            }
+
+            var count = Math.Max(1, (int)Math.Ceiling(list.Height / (list.RowHeight > 0 ? list.RowHeight : 48)));
+            // A row keeps its cell while it stays in view (a recycling list would otherwise make a new one on every look).
+            var inView = Enumerable.Range(rows.First, Math.Max(0, Math.Min(count, items.Count - rows.First))).ToDictionary(i => items.ListProxy[i], i => i);
+            foreach (var item in rows.Cells.Keys.Except(inView.Keys).ToList())
+            {
+                rows.Cells.Remove(item);
+            }
+
+            return inView.Select(row => rows.Cells.TryGetValue(row.Key, out var cell) ? cell : rows.Cells[row.Key] = items[row.Value]).ToList();
+        }
+
         private static void Frame()
         {
             var root = _application?.MainPage;
@@ -274,7 +307,9 @@ namespace Xamarin.Forms
             }
 
             var pages = new[] { root }.Concat(root.Navigation.ModalStack).ToList();
-            foreach (var element in pages.SelectMany(p => new Element[] { p }.Concat(p.Descendants())).OfType<VisualElement>())
+            var elements = pages.SelectMany(p => new Element[] { p }.Concat(p.Descendants())).ToList();
+            var lists = elements.OfType<ListView>().Select(l => (List: l, Rows: RowsInView(l))).ToList();
+            foreach (var element in elements.Concat(lists.SelectMany(l => l.Rows.SelectMany(c => c.Descendants()))).OfType<VisualElement>())
             {
                 element.IsPlatformEnabled = true;
                 if (!_renderers.TryGetValue(element, out _) && Registrar.Registered.GetHandlerTypeForObject(element) is Type rendererType)
@@ -288,6 +323,22 @@ namespace Xamarin.Forms
             foreach (var page in pages.Where(p => p.Bounds != _bounds))
             {
                 page.Layout(_bounds);
+            }
+
+            foreach (var (list, rows) in lists)
+            {
+                var inView = _lists.GetOrCreateValue(list).Shown;
+                foreach (var cell in inView.Except(rows).ToList())
+                {
+                    inView.Remove(cell);
+                    list.SendCellDisappearing(cell);
+                }
+
+                foreach (var cell in rows.Except(inView).ToList())
+                {
+                    inView.Add(cell);
+                    list.SendCellAppearing(cell);
+                }
             }
 
             var chain = new List<Page>();

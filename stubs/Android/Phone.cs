@@ -152,6 +152,17 @@ namespace AndroidStandIn
             System.IO.Directory.CreateDirectory(FilesDir);
             Environment.SetEnvironmentVariable("SELSAVIA_DATA_DIR", FilesDir);
             AppContext ??= new Android.App.Application();
+            System.Net.Http.HttpClient.DefaultProxy = new Radio();
+        }
+
+        // The phone's network: while Connectivity reports no Internet, connections go to a closed port and fail.
+        private sealed class Radio : System.Net.IWebProxy
+        {
+            public System.Net.ICredentials Credentials { get; set; }
+
+            public System.Uri GetProxy(System.Uri destination) => new System.Uri("http://127.0.0.1:9/");
+
+            public bool IsBypassed(System.Uri host) => Xamarin.Essentials.Connectivity.NetworkAccess == Xamarin.Essentials.NetworkAccess.Internet;
         }
 
         // What tapping the launcher icon does.

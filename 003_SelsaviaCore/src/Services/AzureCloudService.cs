@@ -178,9 +178,7 @@ namespace Selsavia.Core.Services
             {
                 if (Client.CurrentUser == null)
                 {
-                    MobileServiceUser stored = null;
-                    Safely(() => stored = _loginProvider.RetrieveTokenFromSecureStore());
-                    Client.CurrentUser = stored;
+                    Client.CurrentUser = _loginProvider.RetrieveTokenFromSecureStore();
                 }
                 if (Client.CurrentUser == null)
                 {
@@ -248,21 +246,9 @@ namespace Selsavia.Core.Services
             if (user != null)
             {
                 Client.CurrentUser = user;
-                Safely(() => _loginProvider.StoreTokenInSecureStore(user));
+                _loginProvider.StoreTokenInSecureStore(user);
             }
             return user;
-        }
-
-        private static void Safely(Action tokenStoreAction)
-        {
-            try
-            {
-                tokenStoreAction();
-            }
-            catch (Exception e)
-            {
-                Debug.WriteLine("Token store: " + e.Message);
-            }
         }
 
         /// <summary>
@@ -290,7 +276,7 @@ namespace Selsavia.Core.Services
         public async Task Logout()
         {
             await Client.LogoutAsync();
-            Safely(_loginProvider.RemoveTokenFromSecureStore);
+            _loginProvider.RemoveTokenFromSecureStore();
             await _localPropertiesService.DeleteLoggedWith();
             LoggedUser = null;
         }

@@ -88,7 +88,7 @@ namespace Selsavia.Views.Pages
             var minWidth = Math.Min(((ReviewViewModel)ViewModel).RecordedVideo.VideoAspectRatioHeight, ((ReviewViewModel)ViewModel).RecordedVideo.VideoAspectRatioWidth);
             // Ratio is long side over short side, so it is always >= 1 whatever the orientation;
             // e.g. 1920x1080 gives about 1.78. A zero side would divide by zero.
-            _videoAspectRatio = maxWidth / minWidth;
+            _videoAspectRatio = (double)maxWidth / minWidth;
 
             _videoPlayer.HeightRequest = Xamarin.Forms.Application.Current.MainPage.Width * _videoAspectRatio;
         }

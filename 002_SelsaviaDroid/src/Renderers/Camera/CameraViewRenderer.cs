@@ -18,7 +18,7 @@ namespace Selsavia.Droid.Renderers.Camera
     /// <summary>
     /// The camera preview of the record page. It records when RecordViewModel asks (StartStopRecordMessage)
     /// into the recorded-videos folder, then hands the clip to the view model for review. Leaving the page
-    /// stops a recording without handing it over.
+    /// stops a recording without handing it over. Renderers of closed record pages ignore the messages of the open one.
     /// </summary>
     public class CameraViewRenderer : ViewRenderer<CameraView, CustomTextureView>
     {
@@ -48,7 +48,7 @@ namespace Selsavia.Droid.Renderers.Camera
             _recordToken = messenger.SubscribeOnMainThread<StartStopRecordMessage>(OnStartStopRecord);
             _lifecycleToken = messenger.SubscribeOnMainThread<ViewModelLifecycleEventMessage>(m =>
             {
-                if (m.ViewModelEvent == ViewModelLifecycleEventType.ViewDisappearing)
+                if (m.ViewModelEvent == ViewModelLifecycleEventType.ViewDisappearing && m.Sender == Element?.BindingContext)
                 {
                     StopRecorder();
                 }
@@ -58,6 +58,10 @@ namespace Selsavia.Droid.Renderers.Camera
         private void OnStartStopRecord(StartStopRecordMessage message)
         {
             var viewModel = message.Sender as RecordViewModel;
+            if (viewModel != Element?.BindingContext)
+            {
+                return;
+            }
             if (message.Start && _recorder == null)
             {
                 var fileStore = Mvx.IoCProvider.Resolve<IMvxFileStore>();

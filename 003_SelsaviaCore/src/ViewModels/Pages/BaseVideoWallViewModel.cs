@@ -521,8 +521,8 @@ namespace Selsavia.Core.ViewModels.Pages
                 IsLoadingMore = false;
             }
             // When today has no more items, LoadMore is called directly. It moves on to yesterday
-            // because group 0 can no longer load.
-            if (!PreviewsGroupsVM.PreviewsGroups[0].CanLoadMore)
+            // because group 0 can no longer load. The prerelease list (no passage today) has no yesterday.
+            if (!PreviewsGroupsVM.PreviewsGroups[0].CanLoadMore && !string.IsNullOrEmpty(_passageRefToday))
             {
                 // This is such a fricking hack. Despite the list effectively being being empty,
                 // xamarin does not report it as such, so the list doesn't attempt to autoload
@@ -593,6 +593,8 @@ namespace Selsavia.Core.ViewModels.Pages
                     }
 
                     await CheckAndAddNewItems();
+                    // A changed passage started a reset, which reloads the wall itself.
+                    if (_isResetting) { return; }
 
                     _passageRefToday = _bibleRepo.GetTodaysPassageReference(0);
                     _passageRefYesterday = _bibleRepo.GetTodaysPassageReference(-1);
@@ -636,7 +638,7 @@ namespace Selsavia.Core.ViewModels.Pages
                             // Placeholder previews with no model are removed from today once
                             // yesterday exists. Indexes are looked up again before each removal
                             // because the group shrinks as items are removed.
-                            var groupsStuff = PreviewsGroupsVM.PreviewsGroups[0].Where(vp => vp.Model == null);
+                            var groupsStuff = PreviewsGroupsVM.PreviewsGroups[0].Where(vp => vp.Model == null).ToList();
                             if (groupsStuff != null && groupsStuff.Any())
                             {
                                 await Task.Delay(100);

@@ -220,10 +220,12 @@ namespace Selsavia.Core.ViewModels.Pages
         async Task StartRecordSequence()
         {
             RecordingStatus = RecordingStatus.PreparingToRecord;
-            // Waits 750 ms before the countdown. If the user cancels during this wait, the
-            // countdown still starts afterwards, because the status is not checked again.
+            // Waits 750 ms before the countdown, unless the user cancels during this wait.
             await Task.Delay(750);
-            StartCountdownToRecord();
+            if (RecordingStatus == RecordingStatus.PreparingToRecord)
+            {
+                StartCountdownToRecord();
+            }
         }
 
         private void StartCountdownToRecord()

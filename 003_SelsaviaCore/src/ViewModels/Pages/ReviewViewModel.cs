@@ -277,6 +277,11 @@ namespace Selsavia.Core.ViewModels.Pages
 
         private void OnNewVideoUploaded(VideoUploadedMessage obj)
         {
+            // Review screens closed earlier stay subscribed until collected; only this video's upload concerns this one.
+            if (obj.Video != RecordedVideo)
+            {
+                return;
+            }
             if (obj.Success)
             {
                 RecordedVideo.HasUploaded = true;

@@ -34,8 +34,6 @@ namespace Selsavia.Views.Pages.Tabs
     public partial class CommunityTabPage : BasePage
     {
         private readonly MvxSubscriptionToken _regMessageToken;
-        private readonly MvxSubscriptionToken _groupJoinMessageToken;
-        private readonly MvxSubscriptionToken _openTabMessageToken;
         private IMvxMessenger _messenger;
         private CommunityGroupViewModel _selectedGroup;
 
@@ -47,14 +45,12 @@ namespace Selsavia.Views.Pages.Tabs
             // The subscription token is kept in a field because the messenger holds subscriptions
             // weakly, and a discarded token would let the handler stop receiving messages.
             _regMessageToken = messenger.SubscribeOnMainThread<BooleanChoosePopupMessage>(ShowRegMessage);
-            _groupJoinMessageToken = messenger.SubscribeOnMainThread<CommunityGroupJoinPopupMessage>(ShowGroupJoinMessage);
-            _openTabMessageToken = messenger.SubscribeOnMainThread<OpenTabModel>(OpenGroupWall);
             InitializeComponent();
             var selector = (CommunityGroupItemTemplateSelector)Resources["CommunityGroupItemTemplateSelector"];
             selector.NewGroup = CreateGroupCellTemplate();
             selector.MyGroup = new DataTemplate(CreateCommunityGroupCell);
             selector.UnjoinedGroup = new DataTemplate(new ch { parentValues = new object[] { this } }.LoadDataTemplate);
-            _communityGroupListView.ItemTapped += OnSelectCommunity;
+            _communityGroupListView.ItemTapped += CommunityBoardListView_OnItemTapped;
             _alreadyMemberToast.PropertyChanged += _alreadyMemberToast_PropertyChanged;
             _groupDoesNotExistToast.PropertyChanged += _groupDoesNotExistToast_PropertyChanged;
         }
@@ -131,14 +127,6 @@ namespace Selsavia.Views.Pages.Tabs
             toastAnim.Commit(this, "HintAnimation", 30, 500, Easing.Linear);
         }
 
-        private async void OnSelectCommunity(object sender, ItemTappedEventArgs e)
-        {
-            // A tapped item that is not a CommunityGroupViewModel leaves _selectedGroup null, and
-            // the next line then throws.
-            _selectedGroup = e.Item as CommunityGroupViewModel;
-            await _selectedGroup.OnSelectedGroupCommand();
-        }
-
         private void ShowRegMessage(BooleanChoosePopupMessage msg)
         {
             // The messenger is shared across the app, so messages meant for other contexts are
@@ -160,37 +148,6 @@ namespace Selsavia.Views.Pages.Tabs
             popup.Show();
         }
 
-
-        /// <summary>
-        /// The join prompt a tapped group's view model asks for (invitation or not yet a member).
-        /// </summary>
-        private void ShowGroupJoinMessage(CommunityGroupJoinPopupMessage msg)
-        {
-            if (msg.Context != MessageContext.Community || MainGrid.Children.Any(item => item.GetType() == typeof(CommunityGroupJoinPopup)))
-                return;
-
-            var popup = new CommunityGroupJoinPopup { BindingContext = msg.ViewModel };
-            MainGrid.Children.Add(popup);
-            popup.Show();
-        }
-
-        /// <summary>
-        /// Opens the wall of a group the user is (or just became) a member of.
-        /// </summary>
-        private async void OpenGroupWall(OpenTabModel msg)
-        {
-            if (msg.TabName != nameof(CommunityGroupVideoWallViewModel) || msg.Payload == null)
-                return;
-
-            var ioc = Mvx.IoCProvider;
-            var group = CommunityTabViewModel?.CommunityGroups?.FirstOrDefault(g => g.CommunityGroup?.Id == msg.Payload.Id)
-                ?? new CommunityGroupViewModel(msg.Payload, ioc.Resolve<ICloudService>(), ioc.Resolve<ILanguageConverter>());
-            var vm = new CommunityGroupVideoWallViewModel(group, ioc.Resolve<ILikeRepository>(), ioc.Resolve<ICloudService>(), ioc.Resolve<ILocalPropertiesService>(),
-                ioc.Resolve<INavigationController>(), ioc.Resolve<IMvxLogProvider>(), ioc.Resolve<IMvxNavigationService>(), ioc.Resolve<IRecordedVideoRepo>(),
-                ioc.Resolve<IMvxMessenger>(), ioc.Resolve<IBibleRepo>(), ioc.Resolve<IMemoryService>(), ioc.Resolve<IVideoRepo>(),
-                ioc.Resolve<ILanguageConverter>(), ioc.Resolve<ICommunityGroupRepo>());
-            await Navigation.PushAsync(new CommunityGroupVideoWallPage { BindingContext = new MvxBindingContext(vm) });
-        }
 
         private void ShowGroupJoinMessage(string title, string cancelText, string imageSouce, string owner, bool hasNoButton = false, MvxCommand<string> yesCommand = null, MvxCommand noCommand = null)
         {
