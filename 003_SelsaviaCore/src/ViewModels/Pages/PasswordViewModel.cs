@@ -19,10 +19,9 @@ namespace Selsavia.Core.ViewModels.Pages
             get { return _uri; }
             set 
             { 
-                SetProperty(ref _uri, value);
                 // A prefix match, so a redirect carrying a query string or fragment still closes
-                // the page.
-                if(_uri.StartsWith(Constants.AzureRedirectUrl))
+                // the page; only on a new address, as the web view hands the bound one back.
+                if(SetProperty(ref _uri, value) && _uri.StartsWith(Constants.AzureRedirectUrl))
                 {
                     Close();
                 }
