@@ -496,6 +496,15 @@ namespace Android.Media
         public int GetStreamVolume(Stream streamType) => _volumes.TryGetValue(streamType, out var volume) ? volume : 0;
 
         public int GetStreamMaxVolume(Stream streamType) => 15;
+
+        // What the volume keys set.
+        public void SetStreamVolume(Stream streamType, int index, VolumeNotificationFlags flags) => _volumes[streamType] = Math.Max(0, Math.Min(index, GetStreamMaxVolume(streamType)));
+    }
+
+    [Flags]
+    public enum VolumeNotificationFlags
+    {
+        ShowUi = 1,
     }
 
     public class AudioAttributes : Java.Lang.Object

@@ -22,6 +22,8 @@ using AndroidStandIn;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Xamarin.Forms.NavigationPage), typeof(Xamarin.Forms.Platform.Android.AppCompat.NavigationPageRenderer))]
+
 namespace Xamarin.Forms
 {
     public static class Forms
@@ -281,6 +283,11 @@ namespace Xamarin.Forms
         {
             var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
             var rows = _lists.GetOrCreateValue(list);
+            if (list.IsGroupingEnabled)
+            {
+                return new List<Cell>();
+            }
+
             if (!rows.Watched)
             {
                 rows.Watched = true;
@@ -289,7 +296,8 @@ namespace Xamarin.Forms
 
             var count = Math.Max(1, (int)Math.Ceiling(list.Height / (list.RowHeight > 0 ? list.RowHeight : 48)));
             // A row keeps its cell while it stays in view (a recycling list would otherwise make a new one on every look).
-            var inView = Enumerable.Range(rows.First, Math.Max(0, Math.Min(count, items.Count - rows.First))).ToDictionary(i => items.ListProxy[i], i => i);
+            var inView = Enumerable.Range(rows.First, Math.Max(0, Math.Min(count, items.Count - rows.First)))
+                .Where(i => items.ListProxy[i] != null).GroupBy(i => items.ListProxy[i]).ToDictionary(g => g.Key, g => g.First());
             foreach (var item in rows.Cells.Keys.Except(inView.Keys).ToList())
             {
                 rows.Cells.Remove(item);
@@ -594,6 +602,20 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
     {
         public NavigationPageRenderer(Context context) : base(context)
         {
+        }
+
+        // As on the device, a pop ends with the page transition, on a later turn of the main thread.
+        protected override void OnElementChanged(ElementChangedEventArgs<NavigationPage> e)
+        {
+            if (e.NewElement != null)
+            {
+                ((INavigationPageController)e.NewElement).PopRequested += (sender, args) =>
+                {
+                    var done = new TaskCompletionSource<bool>();
+                    Phone.Looper.Post(() => done.SetResult(true), TimeSpan.FromMilliseconds(1));
+                    args.Task = done.Task;
+                };
+            }
         }
     }
 }

@@ -124,8 +124,14 @@ namespace MvvmCross.Forms.Presenters
 
         public virtual async Task<bool> Close(IMvxViewModel viewModel)
         {
-            var root = GetPageOfType<NavigationPage>();
-            var page = root?.Navigation.NavigationStack.FirstOrDefault(p => p is IMvxPage mvxPage && ReferenceEquals(mvxPage.ViewModel, viewModel));
+            // The page may stand in any navigation stack down the shown pages (a tab's own stack too).
+            NavigationPage root = null;
+            Page page = null;
+            for (var shown = FormsApplication?.MainPage; shown != null && page == null; shown = (shown as IPageContainer<Page>)?.CurrentPage)
+            {
+                root = shown as NavigationPage;
+                page = root?.Navigation.NavigationStack.FirstOrDefault(p => p is IMvxPage mvxPage && ReferenceEquals(mvxPage.ViewModel, viewModel));
+            }
             if (page == null)
             {
                 MvxLog.Instance?.Warn("No page to close for {0}", viewModel?.GetType().Name);
@@ -136,7 +142,7 @@ namespace MvvmCross.Forms.Presenters
 
         protected virtual Task<bool> ClosePage(Page rootPage, Page page, MvxPagePresentationAttribute attribute)
         {
-            GetPageOfType<NavigationPage>().Navigation.RemovePage(page);
+            rootPage.Navigation.RemovePage(page);
             return Task.FromResult(true);
         }
 
