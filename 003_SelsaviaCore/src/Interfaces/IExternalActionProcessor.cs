@@ -11,11 +11,5 @@ namespace Selsavia.Core.Interfaces
         /// Completes once the app has finished starting.
         /// </summary>
         Task WaitForAppStarted();
-
-        /// <summary>
-        /// Carries out the action once the app has started; data is the action's argument, such
-        /// as the invited group's id.
-        /// </summary>
-        Task ApplyAction(ExternalActionType actionType, string data);
     }
 }
