@@ -125,9 +125,9 @@ namespace Selsavia.Core.ViewModels
                         if (this != LastVideoPreviewPlaying)
                         {
                             LastVideoPreviewPlaying.IsLoadingVideo = false;
-                            return;
                         }
                     }
+                    LastVideoPreviewPlaying = this;
                 }
             }
         }
@@ -616,7 +616,7 @@ namespace Selsavia.Core.ViewModels
 
                 await _likeRepo.PushAsync();
 
-                newLike = await _likeRepo.GetItemsWhereAsync(l => l.VideoId == Model.Id);
+                newLike = await _likeRepo.GetItemsWhereAsync(l => l.VideoId == Model.Id && l.UserId == cloudService.LoggedUser.Id);
                 MyLike = newLike.FirstOrDefault();
             }
             else
@@ -631,7 +631,7 @@ namespace Selsavia.Core.ViewModels
 
                 await _likeRepo.PushAsync();
 
-                newLike = await _likeRepo.GetItemsWhereAsync(l => l.VideoId == Model.Id);
+                newLike = await _likeRepo.GetItemsWhereAsync(l => l.VideoId == Model.Id && l.UserId == cloudService.LoggedUser.Id);
                 MyLike = newLike.FirstOrDefault();
             }
         }
