@@ -121,11 +121,8 @@ namespace Selsavia.Tests
         public async Task<Selsavia.Core.Models.User> SignInNewUser(string password = "Secret-123")
         {
             await EnsureHome();
+            await SignOut();
             var cloud = Resolve<ICloudService>();
-            if (cloud.LoggedUser != null)
-            {
-                await OnMain(() => cloud.Logout());
-            }
             var name = "user" + Guid.NewGuid().ToString("N").Substring(0, 10);
             var result = await OnMain(() => cloud.SignUp(new System.Collections.Generic.Dictionary<string, string>
             {
@@ -150,6 +147,33 @@ namespace Selsavia.Tests
             await OnMain(() => Resolve<INavigationController>().ShowLogin());
             var page = await WaitForPage<Selsavia.Views.Pages.LoginPage>();
             return await OnMain(() => (Selsavia.Core.ViewModels.Pages.LoginViewModel)((BindableObject)page).BindingContext);
+        }
+
+        public async Task SignOut()
+        {
+            var cloud = Resolve<ICloudService>();
+            if (cloud.LoggedUser != null)
+            {
+                await OnMain(() => cloud.Logout());
+            }
+        }
+
+        /// <summary>The app's UI-test date hook (MainActivity.EnableUiTestMode) with the English Bible; null goes back to the real date.</summary>
+        public async Task SetToday(DateTime? day)
+        {
+            await EnsureHome();
+            await OnMain(() =>
+            {
+                if (day == null)
+                {
+                    ((Selsavia.Core.Repositories.BibleRepo)Resolve<IBibleRepo>()).IsInUiTest = false;
+                    Selsavia.Core.ViewModels.Pages.Tabs.HomeTabViewModel.Instance.IsInUiTest = false;
+                }
+                else
+                {
+                    Phone.Activities.OfType<Selsavia.Droid.MainActivity>().Last().EnableUiTestMode(day.Value.Ticks.ToString(), "71c6eab17ae5b667-01");
+                }
+            });
         }
 
         public static T Resolve<T>() where T : class => Mvx.IoCProvider.Resolve<T>();

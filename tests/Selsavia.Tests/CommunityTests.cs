@@ -131,7 +131,7 @@ namespace Selsavia.Tests
             var me = await _app.SignInNewUser();
             var id = await PostGroup("Wall " + Guid.NewGuid().ToString("N").Substring(0, 8), false, me.Id);
             var videos = new System.Collections.Generic.List<string>();
-            await SetToday(new DateTime(2020, 1, 6));
+            await _app.SetToday(new DateTime(2020, 1, 6));
             try
             {
                 var verse = AppFixture.Resolve<IBibleRepo>().GetTodaysPassageReference(0);
@@ -159,7 +159,7 @@ namespace Selsavia.Tests
             }
             finally
             {
-                await SetToday(null);
+                await _app.SetToday(null);
                 foreach (var video in videos)
                 {
                     await Http.DeleteAsync("tables/VideoDetail/" + video);
@@ -366,20 +366,6 @@ namespace Selsavia.Tests
             await _app.WaitUntil(() => page.MainGrid.Children.OfType<CommunityGroupJoinPopup>().Any(), "the confirmation popup");
             await _app.OnMain(() => page.MainGrid.Children.OfType<CommunityGroupJoinPopup>().Last().YesButton.SendClicked());
         }
-
-        // The app's UI-test date hook (MainActivity.EnableUiTestMode); null goes back to the real date.
-        private Task SetToday(DateTime? day) => _app.OnMain(() =>
-        {
-            if (day == null)
-            {
-                ((Selsavia.Core.Repositories.BibleRepo)AppFixture.Resolve<IBibleRepo>()).IsInUiTest = false;
-                HomeTabViewModel.Instance.IsInUiTest = false;
-            }
-            else
-            {
-                AndroidStandIn.Phone.Activities.OfType<Selsavia.Droid.MainActivity>().Last().EnableUiTestMode(day.Value.Ticks.ToString(), "71c6eab17ae5b667-01");
-            }
-        });
 
         private static async Task<string> PostVideo(string verseId, string userId)
         {

@@ -56,12 +56,12 @@ namespace Selsavia.Tests
         public async Task GuestSeesThePrereleaseListThenTodaysWallCappedAtTwentyFour()
         {
             var wall = await ShowWall();
-            await SignOut();
+            await _app.SignOut();
             try
             {
                 // No passage today (the real date is past the plan): the prerelease list, and no yesterday group.
                 var prerelease = await PostVideo("prerelease");
-                await SetToday(null);
+                await _app.SetToday(null);
                 await Reload(wall, () => Ids(wall, 0).Contains(prerelease), "the prerelease list");
                 Assert.Equal(await ServerIds("prerelease"), await OnMain(() => Ids(wall, 0)));
                 await Task.Delay(1500);
@@ -73,7 +73,7 @@ namespace Selsavia.Tests
                 {
                     await PostVideo(Today);
                 }
-                await SetToday(TodayDate);
+                await _app.SetToday(TodayDate);
                 var guestList = JArray.Parse(await (await Http.PostAsync("api/GuestVideoDetail?verseReference=" + Today, null)).Content.ReadAsStringAsync())
                     .Select(v => (string)v["id"]).ToList();
                 await Reload(wall, () => Ids(wall, 0).SequenceEqual(guestList), "the guest wall");
@@ -161,7 +161,7 @@ namespace Selsavia.Tests
             // A plan day with no videos, whose day before has none either (or is not in the plan).
             var rows = await Rows("VideoDetail");
             var plan = Enumerable.Range(0, 10).Select(d => new DateTime(2020, 1, 1).AddDays(d)).ToList();
-            await SetToday(TodayDate);
+            await _app.SetToday(TodayDate);
             var verses = await OnMain(() => plan.ToDictionary(d => d, d => AppFixture.Resolve<IBibleRepo>().GetTodaysPassageReference((d - TodayDate).TotalDays)));
             var empty = plan.First(d => !rows.Any(r => (string)r["VerseId"] == verses[d]) && (d == plan[0] || !rows.Any(r => (string)r["VerseId"] == verses[d.AddDays(-1)])));
             var wall = await ShowWall();
@@ -177,7 +177,7 @@ namespace Selsavia.Tests
             }
             finally
             {
-                await SetToday(null);
+                await _app.SetToday(null);
             }
         }
 
@@ -369,7 +369,7 @@ namespace Selsavia.Tests
             var other = await PostVideo(Today);
             try
             {
-                await SetToday(TodayDate);
+                await _app.SetToday(TodayDate);
                 var me = await _app.SignInNewUser();
                 var mine = await PostVideo(Today, me);
                 var wall = await ShowWall();
@@ -503,42 +503,13 @@ namespace Selsavia.Tests
         private async Task<VideoWallTabViewModel> SignInAndShowWall()
         {
             await Settle(await ShowWall());
-            await SetToday(TodayDate);
+            await _app.SetToday(TodayDate);
             await _app.SignInNewUser();
             var wall = await ShowWall();
             var newest = (await ServerIds(Today)).First();
             await _app.WaitUntil(() => Ids(wall, 0).FirstOrDefault() == newest, "the signed-in wall");
             await Settle(wall);
             return wall;
-        }
-
-        private async Task SignOut()
-        {
-            var cloud = AppFixture.Resolve<ICloudService>();
-            if (cloud.LoggedUser != null)
-            {
-                await OnMain(() => cloud.Logout());
-            }
-        }
-
-        // The app's UI-test date hook (MainActivity.EnableUiTestMode); null goes back to the real date.
-        private async Task SetToday(DateTime? day)
-        {
-            await _app.EnsureHome();
-            await OnMain(() => SetTodayOnMain(day));
-        }
-
-        private static void SetTodayOnMain(DateTime? day)
-        {
-            if (day == null)
-            {
-                ((BibleRepo)AppFixture.Resolve<IBibleRepo>()).IsInUiTest = false;
-                HomeTabViewModel.Instance.IsInUiTest = false;
-            }
-            else
-            {
-                Phone.Activities.OfType<MainActivity>().Last().EnableUiTestMode(day.Value.Ticks.ToString(), "71c6eab17ae5b667-01");
-            }
         }
 
         // Reloads the wall the ways the app does: the page showing again (a changed passage resets it) and pull-to-refresh.
@@ -548,7 +519,7 @@ namespace Selsavia.Tests
             await Settle(wall);
             if (day != null)
             {
-                await SetToday(day);
+                await _app.SetToday(day);
             }
             var page = await WallPage();
             for (var attempt = 0; !await OnMain(loaded); attempt++)
@@ -640,7 +611,7 @@ namespace Selsavia.Tests
 
         private async Task Restore()
         {
-            await SetToday(null);
+            await _app.SetToday(null);
             await Cleanup();
         }
 
