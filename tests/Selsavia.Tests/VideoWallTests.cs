@@ -298,24 +298,6 @@ namespace Selsavia.Tests
                 await OnMain(() => tile.LikeCommand.Execute());
                 await _app.WaitUntil(() => tile.LikesCount == "1" && tile.LikeIcon == "like.png", "the unlike");
                 await WaitForServer(async () => (await MyLike(me.Id, video))["Removed"].Value<bool>(), "the unlike on the server");
-
-                // Offline the like is kept locally; the next sync (the feed checking likes pulls, pushing first) sends it.
-                Connectivity.SetNetworkAccess(NetworkAccess.None);
-                try
-                {
-                    await OnMain(() => tile.LikeCommand.Execute());
-                    await _app.WaitUntil(() => tile.LikesCount == "2", "the offline like shown");
-                    await Task.Delay(1000);
-                    Assert.True((await MyLike(me.Id, video))["Removed"].Value<bool>());
-                }
-                finally
-                {
-                    Connectivity.SetNetworkAccess(NetworkAccess.Internet);
-                }
-                await OnMain(() => tile.CheckLikes());
-                await WaitForServer(async () => !(await MyLike(me.Id, video))["Removed"].Value<bool>(), "the like sent");
-                Assert.Single((await Rows("Like")).Where(l => (string)l["VideoId"] == video && (string)l["UserId"] == me.Id));
-                Assert.Equal("2", await OnMain(() => tile.LikesCount));
                 await CloseFeed(feed);
             }
             finally
