@@ -51,7 +51,7 @@ namespace Selsavia
                 }
                 else
                 {
-                    HomePage.StartupTabRequested = HomePageTabs.Community;
+                    HomePage.StartupTabRequested = HomePageTabs.More;
                 }
             }
             catch (Exception ex)

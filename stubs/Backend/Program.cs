@@ -326,7 +326,7 @@ IResult Api(string name, Func<string, string> arg, JsonObject sent, string calle
         case "guestvideodetail":
             var verse = arg("verseReference");
             var videos = store.Rows("VideoDetail").Where(v => Str(v, "VerseId") == verse && !Bool(v, "Flagged"))
-                .OrderByDescending(v => Str(v, "createdAt")).Select(v => Served("VideoDetail", v));
+                .OrderByDescending(v => Get(v, "createdAt"), System.Collections.Generic.Comparer<JsonNode>.Create(Compare)).Select(v => Served("VideoDetail", v));
             return Json(new JsonArray(videos.ToArray<JsonNode>()));
         case "signup":
             var username = arg("username");

@@ -346,6 +346,31 @@ namespace Selsavia.Tests
         }
 
         [Fact]
+        public async Task J12_GoogleOnStepTwoWithoutTheProvidersProfileSignsNobodyIn()
+        {
+            await SignOut();
+            await SignUp();
+            // A device on which no Google id was ever stored.
+            File.Delete(Path.Combine(FileSystem.AppDataDirectory, "securestorage.json"));
+            await _app.OnMain(() => AppFixture.Resolve<INavigationController>().GoToUserProfileCreation("en-US", "en", Net));
+            var step2 = Vm<RegUserPreferencesViewModel>(await _app.WaitForPage<RegUserPreferencesPage>());
+            OAuthLoginPresenter.BrowserAccount = new Account("gia", new Dictionary<string, string> { ["access_token"] = "google-nobody" });
+            try
+            {
+                await _app.OnMain(() => step2.GoogleSignupCommand.Execute());
+                await _app.WaitUntil(() => step2.ThereIsAnError, "the generic error", 60);
+                Assert.Null(_cloud.LoggedUser);
+            }
+            finally
+            {
+                OAuthLoginPresenter.BrowserAccount = null;
+            }
+            await _app.OnMain(() => step2.CloseCommand.Execute());
+            await _app.WaitUntil(OnHome, "home after leaving the registration");
+            await SignOut();
+        }
+
+        [Fact]
         public async Task J13_SignOutReturnsTheProfileToGuest()
         {
             await _app.SignInNewUser();

@@ -18,7 +18,7 @@ namespace Selsavia.Tests
     [Collection("App")]
     public class CommunityTests
     {
-        private static readonly HttpClient Http = new HttpClient { BaseAddress = new Uri("http://localhost:5080/") };
+        private static readonly HttpClient Http = new HttpClient { BaseAddress = new Uri(Selsavia.Core.Constants.AppServiceUrl + "/") };
         private readonly AppFixture _app;
 
         public CommunityTests(AppFixture app)

@@ -371,7 +371,7 @@ namespace Selsavia.Tests
 
         private static async Task<JToken> Send(HttpMethod method, string path, JObject body = null)
         {
-            var request = new HttpRequestMessage(method, "http://localhost:5080/" + path);
+            var request = new HttpRequestMessage(method, Selsavia.Core.Constants.AppServiceUrl + "/" + path);
             request.Headers.Add("ZUMO-API-VERSION", "2.0.0");
             if (body != null)
             {

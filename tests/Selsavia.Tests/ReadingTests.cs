@@ -103,7 +103,7 @@ namespace Selsavia.Tests
         {
             using (var http = new HttpClient())
             {
-                Assert.Equal("1", await http.GetStringAsync("http://localhost:5080/api/BibleYVId?dblId=71c6eab17ae5b667"));
+                Assert.Equal("1", await http.GetStringAsync(Selsavia.Core.Constants.AppServiceUrl + "/api/BibleYVId?dblId=71c6eab17ae5b667"));
             }
             var vm = await HomeTab();
             var output = new StringWriter();

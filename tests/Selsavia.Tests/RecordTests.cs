@@ -116,7 +116,7 @@ namespace Selsavia.Tests
                 Assert.True(blob.IsSuccessStatusCode, "blob " + blob.StatusCode);
                 Assert.Equal("video/mp4", blob.Content.Headers.ContentType.MediaType);
                 Assert.StartsWith("placeholder video", await blob.Content.ReadAsStringAsync());
-                var row = JObject.Parse(await _http.GetStringAsync("http://localhost:5080/tables/VideoDetail/" + video.Id));
+                var row = JObject.Parse(await _http.GetStringAsync(Selsavia.Core.Constants.AppServiceUrl + "/tables/VideoDetail/" + video.Id));
                 Assert.Equal(user.Id, (string)row["UserId"]);
                 Assert.Equal(video.VerseId, (string)row["VerseId"]);
                 Assert.Equal("Unknown", (string)row["Location_Country"]);

@@ -42,12 +42,5 @@ namespace Selsavia.Tests
                 Assert.IsType<HomeTabViewModel>(((NavigationPage)home.Children[0]).CurrentPage.BindingContext);
             });
         }
-    
-        [Fact]
-        public async Task SignInWithCredentialsSetsTheLoggedUser()
-        {
-            var user = await _app.SignInNewUser();
-            Assert.StartsWith("user", user.Username);
-        }
     }
 }

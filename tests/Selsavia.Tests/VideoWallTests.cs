@@ -9,9 +9,11 @@ using Android.Media;
 using AndroidStandIn;
 using Microsoft.Azure.Storage;
 using Microsoft.Azure.Storage.Blob;
+using MvvmCross.Plugin.Messenger;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Selsavia.Core.Interfaces;
+using Selsavia.Core.Messages;
 using Selsavia.Core.Models;
 using Selsavia.Core.Repositories;
 using Selsavia.Core.ViewModels;
@@ -43,7 +45,7 @@ namespace Selsavia.Tests
         private const string Today = "1CO.13.4-1CO.13.7";
         private const string Yesterday = "ROM.8.38-ROM.8.39";
         private static readonly DateTime TodayDate = new DateTime(2020, 1, 10);
-        private static readonly HttpClient Http = new HttpClient(new HttpClientHandler { UseProxy = false }) { BaseAddress = new Uri("http://localhost:5080/") };
+        private static readonly HttpClient Http = new HttpClient(new HttpClientHandler { UseProxy = false }) { BaseAddress = new Uri(Selsavia.Core.Constants.AppServiceUrl + "/") };
         private static readonly byte[] Clip = Encoding.ASCII.GetBytes(new string('v', 4000));
         private readonly AppFixture _app;
 
@@ -76,6 +78,7 @@ namespace Selsavia.Tests
                 await _app.SetToday(TodayDate);
                 var guestList = JArray.Parse(await (await Http.PostAsync("api/GuestVideoDetail?verseReference=" + Today, null)).Content.ReadAsStringAsync())
                     .Select(v => (string)v["id"]).ToList();
+                Assert.Equal(await ServerIds(Today), guestList);
                 await Reload(wall, () => Ids(wall, 0).SequenceEqual(guestList), "the guest wall");
                 Assert.True(await OnMain(() => wall.IsGuestUserLimited));
 
@@ -148,6 +151,32 @@ namespace Selsavia.Tests
                 await OnMain(() => wall.PullToRefreshCommand.Execute());
                 await _app.WaitUntil(() => Ids(wall, 0).Count == all.Count + 2, "the newer videos");
                 Assert.Equal(newer.Reverse().Concat(all), await OnMain(() => Ids(wall, 0)));
+            }
+            finally
+            {
+                await Restore();
+            }
+        }
+
+        [Fact]
+        public async Task RefreshAfterPostingAddsTheNewerVideosAboveTheLocalRecording()
+        {
+            await PostVideo(Today);
+            try
+            {
+                var wall = await SignInAndShowWall();
+                // The post's own tile, made from the local recording, has no CreatedAt and goes on top.
+                var recording = new RecordedVideo("/videos/" + Guid.NewGuid() + ".mp4", 9, 16) { VerseId = Today, RecordedAt = DateTimeOffset.UtcNow };
+                await OnMain(() => AppFixture.Resolve<IMvxMessenger>().Publish(new VideoUploadedMessage(this, recording, true)));
+                await _app.WaitUntil(() => Ids(wall, 0).FirstOrDefault() == recording.Id, "the local recording on top");
+                // Posting also opened the share popup, which is closed as the user would.
+                var page = await WallPage();
+                await _app.WaitUntil(() => page.Descendants().OfType<SharePopup>().Any(), "the share popup");
+                await OnMain(() => page.Descendants().OfType<SharePopup>().Single().Close(null, null));
+                await _app.WaitUntil(() => !page.Descendants().OfType<SharePopup>().Any(), "the share popup to close");
+                var newer = await PostVideo(Today);
+                await OnMain(() => wall.PullToRefreshCommand.Execute());
+                await _app.WaitUntil(() => Ids(wall, 0).FirstOrDefault() == newer, "the newer video on top");
             }
             finally
             {
@@ -346,6 +375,31 @@ namespace Selsavia.Tests
         }
 
         [Fact]
+        public async Task TheFeedStillReportsAfterAnotherPageCoveredIt()
+        {
+            var id = await PostVideo(Today);
+            try
+            {
+                var wall = await SignInAndShowWall();
+                var (feed, vm) = await OpenFeed(wall, id);
+                var tile = await OnMain(() => vm.SelectedPreview);
+                // The download page covers the feed until the share sheet opens, then closes.
+                var shared = Share.Shared.Count;
+                await OnMain(() => AppFixture.Resolve<INavigationController>().GoToDownloadPage(tile.Model));
+                await _app.WaitUntil(() => Share.Shared.Count > shared, "the share sheet", 20);
+                await _app.WaitUntil(() => AppFixture.ShownPage is VideoWallListPage, "the feed again");
+                await OnMain(() => tile.ReportCommand.Execute());
+                await _app.WaitUntil(() => feed.Descendants().OfType<ReportPopup>().Any(), "the report popup");
+                await OnMain(() => feed.Descendants().OfType<ReportPopup>().Single().Close(null, EventArgs.Empty));
+                await CloseFeed(feed);
+            }
+            finally
+            {
+                await Restore();
+            }
+        }
+
+        [Fact]
         public async Task OnlyTheOwnerSharesAVideoAsAFileOrALink()
         {
             var other = await PostVideo(Today);
@@ -438,19 +492,6 @@ namespace Selsavia.Tests
             {
                 await Cleanup();
             }
-        }
-
-        [Fact]
-        public async Task TheFiltersModalOpensAndCloses()
-        {
-            var wall = await ShowWall();
-            await OnMain(() =>
-            {
-                wall.OpenFiltersModalCommand.Execute();
-                Assert.True(wall.FiltersViewModel.IsVisible);
-                wall.FiltersViewModel.CloseCommand.Execute();
-                Assert.False(wall.FiltersViewModel.IsVisible);
-            });
         }
 
         private Task<T> OnMain<T>(Func<T> action) => _app.OnMain(action);

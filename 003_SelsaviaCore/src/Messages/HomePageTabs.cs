@@ -9,10 +9,10 @@ namespace Selsavia.Core.Messages
         Community,
         VideoWall,
         Profile,
-        More,
         ReadingTab = Passage,
         CommunityTab = Community,
         VideoWallTab = VideoWall,
-        ProfileTab = Profile
+        ProfileTab = Profile,
+        More = Community
     }
 }

@@ -227,11 +227,11 @@ namespace Selsavia.Core.Services
             {
                 case LoginWithService.GOOGLE:
                     var googleId = await SecureStorage.GetAsync("GoogleId");
-                    found = await users.ReadItemsAsyncWhere(u => u.GoogleId == googleId);
+                    found = googleId == null ? new List<User>() : await users.ReadItemsAsyncWhere(u => u.GoogleId == googleId);
                     break;
                 case LoginWithService.FB:
                     var facebookId = await SecureStorage.GetAsync("FacebookId");
-                    found = await users.ReadItemsAsyncWhere(u => u.FacebookId == facebookId);
+                    found = facebookId == null ? new List<User>() : await users.ReadItemsAsyncWhere(u => u.FacebookId == facebookId);
                     break;
                 default:
                     var b2cId = Client.CurrentUser.UserId;

@@ -1,3 +1,4 @@
+using CarouselView.FormsPlugin.Abstractions;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -88,16 +89,18 @@ namespace Selsavia.Views.Cells
 
         // Methods
 
-        private Xamarin.Forms.CarouselView GenerateCarousel()
+        private CarouselView.FormsPlugin.Abstractions.CarouselView GenerateCarousel()
         {
-            var carouselView = new Xamarin.Forms.CarouselView();
+            var carouselView = new CarouselView.FormsPlugin.Abstractions.CarouselView();
             carouselView.BackgroundColor = Color.Transparent;
-            carouselView.HeightRequest = 90;
-            carouselView.IsSwipeEnabled = false;
+            carouselView.ItemWidth = 90;
+            carouselView.ItemHeight = 90;
+            carouselView.EnableSwipe = false;
             // The later assignment wins, so swiping ends up enabled.
-            carouselView.IsSwipeEnabled = true;
-            carouselView.ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Horizontal) { ItemSpacing = 20 };
+            carouselView.EnableSwipe = true;
+            carouselView.InterPageSpacing = 20;
             carouselView.HorizontalOptions = LayoutOptions.FillAndExpand;
+            carouselView.ShowArrows = false;
             
             DataTemplate dataTemplate = GenerateChurchItemDataTemplate();
             carouselView.ItemTemplate = dataTemplate;

@@ -178,9 +178,9 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
             }
             else
             {
-                // Videos newer than the first item of group 0 are fetched. This assumes group 0
-                // already has at least one item.
-                var newPreviews = await _videoRepo.NewerVideosByVerseIdAndCreatedAt(_passageRefToday, PreviewsGroupsVM.PreviewsGroups[0][0].Model.CreatedAt, ShowGifs);
+                // Videos newer than the newest item of group 0 are fetched; a local recording has
+                // no CreatedAt and is passed over.
+                var newPreviews = await _videoRepo.NewerVideosByVerseIdAndCreatedAt(_passageRefToday, PreviewsGroupsVM.PreviewsGroups[0].Max(vp => vp.Model?.CreatedAt), ShowGifs);
                 if(newPreviews.Any())
                 {
                     InvokeOnMainThread(async () =>

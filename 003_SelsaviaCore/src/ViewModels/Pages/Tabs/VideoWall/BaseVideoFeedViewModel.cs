@@ -15,7 +15,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs.VideoWall
 {
     public class BaseVideoFeedViewModel : BaseViewModel
     {
-        private readonly MvxSubscriptionToken _reportMessageToken;
+        private MvxSubscriptionToken _reportMessageToken;
         private IMvxMessenger _messenger;
         private ILocalPropertiesService _localPropertiesService;
 
@@ -84,6 +84,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs.VideoWall
         public override void ViewAppearing()
         {
             base.ViewAppearing();
+            _reportMessageToken ??= _messenger.SubscribeOnMainThread<ReportMessage>(ReportVideo);
 
             // Likes refresh in the background, so the view appears without waiting for them.
             CheckLikes().ConfigureAwait(false);
@@ -91,9 +92,10 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs.VideoWall
 
         public override void ViewDisappearing()
         {
-            // The report subscription is dropped when the view leaves, and then every preview is
-            // stopped.
+            // The report subscription is dropped when the view leaves (and taken again when it
+            // appears), and then every preview is stopped.
             _messenger.Unsubscribe<ReportMessage>(_reportMessageToken);
+            _reportMessageToken = null;
             base.ViewDisappearing();
 
             for (var i = 0; i < Previews.Count; i++)
