@@ -158,6 +158,14 @@ namespace Selsavia.Tests
             }
         }
 
+        /// <summary>Waits for the share popup that posting opens on this page, then closes it as the user would.</summary>
+        public async Task CloseSharePopup(Page page)
+        {
+            await WaitUntil(() => page.Descendants().OfType<Selsavia.Views.Popups.SharePopup>().Any(), "the share popup");
+            await OnMain(() => page.Descendants().OfType<Selsavia.Views.Popups.SharePopup>().Single().Close(null, null));
+            await WaitUntil(() => !page.Descendants().OfType<Selsavia.Views.Popups.SharePopup>().Any(), "the share popup to close");
+        }
+
         /// <summary>The app's UI-test date hook (MainActivity.EnableUiTestMode) with the English Bible; null goes back to the real date.</summary>
         public async Task SetToday(DateTime? day)
         {

@@ -234,9 +234,7 @@ namespace Selsavia.Tests
         private async Task BackToHomeTab()
         {
             var wall = await WaitForWallTab();
-            await _app.WaitUntil(() => wall.Descendants().OfType<SharePopup>().Any(), "the share popup");
-            await _app.OnMain(() => wall.Descendants().OfType<SharePopup>().ToList().ForEach(p => p.Close(null, null)));
-            await _app.WaitUntil(() => !wall.Descendants().OfType<SharePopup>().Any(), "the share popup to close");
+            await _app.CloseSharePopup(wall);
             await ShowHomeTab();
         }
 

@@ -170,10 +170,7 @@ namespace Selsavia.Tests
                 await OnMain(() => AppFixture.Resolve<IMvxMessenger>().Publish(new VideoUploadedMessage(this, recording, true)));
                 await _app.WaitUntil(() => Ids(wall, 0).FirstOrDefault() == recording.Id, "the local recording on top");
                 // Posting also opened the share popup, which is closed as the user would.
-                var page = await WallPage();
-                await _app.WaitUntil(() => page.Descendants().OfType<SharePopup>().Any(), "the share popup");
-                await OnMain(() => page.Descendants().OfType<SharePopup>().Single().Close(null, null));
-                await _app.WaitUntil(() => !page.Descendants().OfType<SharePopup>().Any(), "the share popup to close");
+                await _app.CloseSharePopup(await WallPage());
                 var newer = await PostVideo(Today);
                 await OnMain(() => wall.PullToRefreshCommand.Execute());
                 await _app.WaitUntil(() => Ids(wall, 0).FirstOrDefault() == newer, "the newer video on top");
