@@ -349,6 +349,30 @@ namespace Selsavia.Tests
         public async Task J12_GoogleOnStepTwoWithoutTheProvidersProfileSignsNobodyIn()
         {
             await SignOut();
+            await GoogleOnStepTwo();
+            await SignOut();
+        }
+
+        [Fact]
+        public async Task J12_ANewStartAfterAGoogleAttemptSignsInTheUserWhoSignedInSince()
+        {
+            await SignOut();
+            await GoogleOnStepTwo();
+            var user = await _app.SignInNewUser(signOutFirst: false);
+            // A new launch: the sign-in saved on the device, no session in memory.
+            await _app.OnMain(() =>
+            {
+                _cloud.Client.CurrentUser = null;
+                _cloud.LoggedUser = null;
+            });
+            await _app.OnMain(() => _cloud.LoginAsync());
+            Assert.Equal(user.Id, _cloud.LoggedUser?.Id);
+            await SignOut();
+        }
+
+        /// <summary>Step 2 of a new registration with Google, whose profile is not on this machine; ends on home.</summary>
+        private async Task GoogleOnStepTwo()
+        {
             await SignUp();
             // A device on which no Google id was ever stored.
             File.Delete(Path.Combine(FileSystem.AppDataDirectory, "securestorage.json"));
@@ -367,7 +391,6 @@ namespace Selsavia.Tests
             }
             await _app.OnMain(() => step2.CloseCommand.Execute());
             await _app.WaitUntil(OnHome, "home after leaving the registration");
-            await SignOut();
         }
 
         [Fact]

@@ -118,10 +118,13 @@ namespace Selsavia.Tests
         /// <summary>
         /// Signs up a new user with the app's cloud service, then signs in on the login page as a user would; ends on home.
         /// </summary>
-        public async Task<Selsavia.Core.Models.User> SignInNewUser(string password = "Secret-123")
+        public async Task<Selsavia.Core.Models.User> SignInNewUser(string password = "Secret-123", bool signOutFirst = true)
         {
             await EnsureHome();
-            await SignOut();
+            if (signOutFirst)
+            {
+                await SignOut();
+            }
             var cloud = Resolve<ICloudService>();
             var name = "user" + Guid.NewGuid().ToString("N").Substring(0, 10);
             var result = await OnMain(() => cloud.SignUp(new System.Collections.Generic.Dictionary<string, string>

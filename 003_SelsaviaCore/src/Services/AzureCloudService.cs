@@ -246,6 +246,7 @@ namespace Selsavia.Core.Services
             if (user != null)
             {
                 Client.CurrentUser = user;
+                _loginProvider.RemoveTokenFromSecureStore();
                 _loginProvider.StoreTokenInSecureStore(user);
             }
             return user;
