@@ -108,8 +108,8 @@ namespace Selsavia.Converters
             // One indent level is three spaces. q2 and pi get 3, q3 and pi2 get 6, q4 and pi3 get
             // 9, and pi4 gets 12.
             string indent = "   ";
-            // Prefix match: any class beginning with s returns null, whatever follows the s.
-            if (paragraph.Contains("class=\"s"))//Title or content title
+            // Prefix match: any class beginning with s returns null, except sig and sls.
+            if (paragraph.Contains("class=\"s") && !paragraph.Contains("class=\"sig\"") && !paragraph.Contains("class=\"sls\""))//Title or content title
             {
                 return null;
             }
