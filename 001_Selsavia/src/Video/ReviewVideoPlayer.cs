@@ -82,7 +82,10 @@ namespace Selsavia.Video
         /// </summary>
         public void Stop()
         {
-            StopCommand.Execute(null);
+            if (StopCommand != null)
+                StopCommand.Execute(null);
+            else
+                NativeRenderer?.Stop();
         }
 
         public ICommand StopCommand
