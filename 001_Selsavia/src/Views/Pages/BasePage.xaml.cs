@@ -492,13 +492,11 @@ namespace Selsavia.Views.Pages
         public void SetLTRAlignment()
         {
             FlowDirection = FlowDirection.LeftToRight;
-            InitializeComponent();
         }
 
         public void SetRTLAlignment()
         {
             FlowDirection = FlowDirection.RightToLeft;
-            InitializeComponent();
         }
 
         /// <summary>
@@ -513,7 +511,12 @@ namespace Selsavia.Views.Pages
             _mainGrid.Children.Add(_content);
             _mainGrid.RaiseChild(_content);
             _mainGrid.RaiseChild(_backButton);
-            _content.Margin = new Thickness(10, TopBarHeight, 10, 0);
+            var top = TopBarHeight;
+            if (Device.RuntimePlatform == Device.iOS)
+            {
+                top = System.Math.Max(top, Mvx.IoCProvider.Resolve<IDeviceSizes>().StatusBarHeight + 50);
+            }
+            _content.Margin = new Thickness(10, top, 10, 0);
             _mainGrid.ForceLayout();
             _content.ForceLayout();
         }
