@@ -60,7 +60,7 @@ namespace Selsavia.Views.Pages.Registration
 
         private void _firstName_Unfocused(object sender, FocusEventArgs e)
         {
-            Task.Run(() => _firstName.Validate("", false));
+            _firstName.Validate("", false);
         }
 
         private void _surname_Unfocused(object sender, FocusEventArgs e)
