@@ -394,6 +394,7 @@ namespace Selsavia.Views.Pages.Tabs
       if (_collectionView.SelectedItem != null)
       {
         await Navigation.PushAsync(pageP);
+        _collectionView.SelectedItem = null;
       }
     }
 
