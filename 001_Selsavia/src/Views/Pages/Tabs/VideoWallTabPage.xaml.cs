@@ -298,10 +298,10 @@ namespace Selsavia.Views.Pages.Tabs
 					{
 						if (_collectionView.ItemsSource.Count() < 24)
 						{
-							// Integer division by the 3-column span counts only full rows. For
-							// example, 10 items at an ItemHeight of 100 give 3 * 100 = 300, and
-							// the partial fourth row is dropped.
-							currentContext.WallHeight = currentContext.ItemHeight * (_collectionView.ItemsSource.Count() / 3);
+							// Dividing by the 3-column span and rounding up counts a partial last
+							// row too. For example, 10 items at an ItemHeight of 100 give
+							// 4 * 100 = 400.
+							currentContext.WallHeight = currentContext.ItemHeight * ((_collectionView.ItemsSource.Count() + 2) / 3);
 							ScrollView.ForceLayout();
 						}
 						else { ScrollView.ForceLayout(); }
