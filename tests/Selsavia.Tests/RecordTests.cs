@@ -145,6 +145,14 @@ namespace Selsavia.Tests
                     Assert.False(review.VideoIsUploading);
                     Assert.Same(page, AppFixture.ShownPage);
                 });
+                // Dismiss tapped twice quickly closes the popup once.
+                await _app.OnMain(() =>
+                {
+                    var popup = page.Descendants().OfType<DismissPopup>().Last();
+                    popup.Dismiss(popup, EventArgs.Empty);
+                    popup.Dismiss(popup, EventArgs.Empty);
+                });
+                await _app.WaitUntil(() => !page.Descendants().OfType<DismissPopup>().Any(), "the popup closed");
 
                 await _app.OnMain(() => review.DiscardCommand.Execute());
                 await _app.WaitUntil(() => AppFixture.ShownPage is HomeTabPage, "home after discard");

@@ -48,7 +48,7 @@ namespace Selsavia.Views.Popups
                 easing: Easing.Linear,
                 finished: async (d, b) =>
                 {
-                    ((Grid)Parent).Children.Remove(this);
+                    if (Parent != null) ((Grid)Parent).Children.Remove(this);
                 }
             );
         }
