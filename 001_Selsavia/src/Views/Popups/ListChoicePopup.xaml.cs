@@ -99,9 +99,9 @@ namespace Selsavia.Views.Popups
             if (_listView.ItemsSource == null)
                 return;
 
-            // Every item in the current source is visited so exactly one carries IsSelected, which
+            // Every item in the unfiltered source is visited so exactly one carries IsSelected, which
             // drives the tick image.
-            foreach (IDropDownItemViewModel i in _listView.ItemsSource)
+            foreach (IDropDownItemViewModel i in originalItemsSource ?? _listView.ItemsSource)
             {
                 if (i != item)
                     i.IsSelected = false;
