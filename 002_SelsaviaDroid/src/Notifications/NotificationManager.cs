@@ -69,9 +69,10 @@ namespace Selsavia.Droid.Notifications
                     }
                     catch (Exception ex)
                     {
-                        // Errors inside the task are only written to the console, and the method
-                        // still returns true.
+                        // Errors inside the task are written to the console and passed on, so the
+                        // method returns false.
                         System.Console.WriteLine(ex.Message);
+                        throw;
                     }
                 });
             }
