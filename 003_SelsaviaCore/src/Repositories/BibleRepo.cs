@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using System.IO;
@@ -308,7 +309,7 @@ namespace Selsavia.Core.Repositories
             }
             // Plan days are matched as exact strings in "yyyy-MM-ddTHH:mm:ssZ" form, so the day
             // must be midnight local time; any time-of-day part finds no passage and yields null.
-            return _readingPlan.FirstOrDefault(p => p.Day == day.ToString("yyyy-MM-ddTHH:mm:ssZ"));
+            return _readingPlan.FirstOrDefault(p => p.Day == day.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
         }
 
         private List<Passage> GetReadingPlan()
@@ -407,9 +408,9 @@ namespace Selsavia.Core.Repositories
                 _fullbibleLibraryUpdateLastAttempted = DateTime.Now;
                 using (HttpResponseMessage result = await GetAsync("v1/bibles", cts.Token))
                 {
+                    if (!result.IsSuccessStatusCode) return;
                     string json = await result.Content.ReadAsStringAsync();
-                    // The response is saved without checking its status and without waiting for
-                    // the save to finish.
+                    // A successful response is saved without waiting for the save to finish.
                     _ = _cacheRepo.SaveBibleLibraryJson(json);
                     _fullBibleLibrary = JsonConvert.DeserializeObject<BibleLibrary>(json).Data;
                 }
