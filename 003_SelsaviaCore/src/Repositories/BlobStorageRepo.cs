@@ -179,7 +179,6 @@ namespace Selsavia.Core.Repositories
                             if (videoDetail.HslUri != null)
                             {
                                 _messenger.Publish(new VideoProcessedMessage(this, videoDetail, true));
-                                _messenger.Publish(new VideoProcessedMessage(this, videoDetail, true));
                                 stopwatch.Stop();
                                 return;
                             }
