@@ -82,9 +82,9 @@ namespace Selsavia.Core.Repositories
             foreach (var file in files)
             {
                 var dt = _fileStore.GetLastWriteTimeUtc(file);
-                // The write time is in UTC but DateTime.Today is local, so around midnight a file
-                // can be treated as yesterday's or today's depending on the device's UTC offset.
-                if (DateTime.Compare(dt, DateTime.Today) < 0) //file date is before today
+                // The write time is in UTC and DateTime.Today is local, so the write time is
+                // converted to local time before comparing.
+                if (DateTime.Compare(dt.ToLocalTime(), DateTime.Today) < 0) //file date is before today
                     _fileStore.DeleteFile(file);
             }
         }
@@ -123,7 +123,7 @@ namespace Selsavia.Core.Repositories
             {
                 var dt = _fileStore.GetLastWriteTimeUtc(filename);
                 //if todays date or later
-                if (DateTime.Compare(dt, DateTime.Today) >= 0 && filename.Substring(filename.Length - 3) == "txt") //use only text files as metadata is in text file
+                if (DateTime.Compare(dt.ToLocalTime(), DateTime.Today) >= 0 && filename.Substring(filename.Length - 3) == "txt") //use only text files as metadata is in text file
                 {
                     RecordedVideo rv = GetVideoDataFromTextFile(filename);
 
