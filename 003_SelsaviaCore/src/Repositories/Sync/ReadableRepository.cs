@@ -162,9 +162,18 @@ namespace Selsavia.Core.Repositories.Sync
 					// only the one that failed.
 					var deletePendingOperations = MobileServiceTableQueryDescription.Parse("__operations");
 					await _cloudService.Client.SyncContext.Store.DeleteAsync(deletePendingOperations);
-					// This recursion runs while the lock is still held, and the recursive call
-					// waits on the same lock.
-					await PullAsyncWhere(quid, condition);
+					// The pull is retried once here, while the lock is still held.
+					try
+					{
+						var c = new CancellationTokenSource();
+						c.CancelAfter(20000);
+						await Table.PullAsync(quid, Table.Where(condition), c.Token);
+					}
+					catch (Exception e)
+					{
+						//offline pull failed
+						System.Diagnostics.Debug.WriteLine(e.Message);
+					}
 				}
 			}
 			catch (MobileServiceInvalidOperationException)
