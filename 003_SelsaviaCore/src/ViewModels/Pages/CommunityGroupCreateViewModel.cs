@@ -191,9 +191,17 @@ namespace Selsavia.Core.ViewModels.Pages
                     return;
                 }
 
-                // Unlike PickPhoto, this upload is not wrapped in try/catch, so an exception here
-                // escapes to the command.
-                string uri = await _blobStorage.UploadGroupIconAsync(selectedPicture.GetStreamWithImageRotatedForExternalStorage(), "png");
+                // As in PickPhoto, an upload failure is logged and leaves uri null, which shows
+                // the update error below.
+                string uri = null;
+                try
+                {
+                    uri = await _blobStorage.UploadGroupIconAsync(selectedPicture.GetStreamWithImageRotatedForExternalStorage(), "png");
+                }
+                catch (Exception e)
+                {
+                    Crashes.TrackError(e);
+                }
 
                 // A null URL is treated as a failed upload. ImageSource is still set to null
                 // below, clearing any earlier icon.
