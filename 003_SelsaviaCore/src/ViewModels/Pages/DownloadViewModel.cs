@@ -85,8 +85,8 @@ namespace Selsavia.Core.ViewModels.Pages
             // empty message list makes both this and Message fail.
             _messageCounter = rnd.Next(0, _messages.Count); // start at a random message
 
-            // Rotates the tip every 6 seconds. Elapsed fires on a timer thread, and nothing shown
-            // here stops the timer.
+            // Rotates the tip every 6 seconds. Elapsed fires on a timer thread; Close stops and
+            // disposes the timer.
             _messageTimer = new Timer(6000);
             _messageTimer.Elapsed += ChangeMessage;
             _messageTimer.AutoReset = true;
@@ -185,6 +185,8 @@ namespace Selsavia.Core.ViewModels.Pages
             // The subscription token is kept, so messages still arrive; this flag makes the
             // handler ignore them.
             _isOpen = false; // stop listening to messages
+            _messageTimer?.Stop();
+            _messageTimer?.Dispose();
             _navigationController.Close(this);
         }
 
