@@ -133,7 +133,10 @@ namespace Selsavia.Core.ViewModels.Pages
             // Portugal's Portuguese is added back under its full code "pt-PT", next to the neutral
             // "pt".
             LanguageViewModel pt_pt = allOfThem.Where(c => c.Code == "pt-PT").FirstOrDefault();
-            _langList.Add(new LanguageViewModel(pt_pt.Name.FirstCharToUpper(), pt_pt.Code));
+            if (pt_pt != null)
+            {
+                _langList.Add(new LanguageViewModel(pt_pt.Name.FirstCharToUpper(), pt_pt.Code));
+            }
 
             // Sorted by display name, so the list order does not follow the codes.
             return _langList.OrderBy(country => country.Name).ToList();
