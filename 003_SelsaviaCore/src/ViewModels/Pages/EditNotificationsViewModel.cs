@@ -140,12 +140,12 @@ namespace Selsavia.Core.ViewModels.Pages
                 {
                     // The time is carried as an offset from DateTime.MinValue, so only the time of
                     // day matters. Choosing 07:30 gives 0001-01-01 07:30.
-                    _notificationManager.SetDailyReminder(new DateTimeOffset(DateTime.MinValue.ToUniversalTime().Add(SelectedHour.Hour)));
+                    _notificationManager.SetDailyReminder(new DateTimeOffset(DateTime.MinValue.Add(SelectedHour.Hour), TimeSpan.Zero));
                 }
                 qd.LoggedUser.IsDailyNotificationEnabled = IsDailyNotificationEnabled;
                 // The time is saved even when reminders are disabled, so the choice is kept for
                 // the next time they are enabled.
-                qd.LoggedUser.DailyNotificationTime = new DateTimeOffset(DateTime.MinValue.ToUniversalTime().Add(SelectedHour.Hour));
+                qd.LoggedUser.DailyNotificationTime = new DateTimeOffset(DateTime.MinValue.Add(SelectedHour.Hour), TimeSpan.Zero);
                 await qd.GetTable<Models.User>().UpdateItemAsync(qd.LoggedUser);
                 Close();
             }
