@@ -252,12 +252,16 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
 				else if (cultInfo.Length > 1)
 				{
 					codeToFind = cultInfo[1];
-					var selCountry = Countries.Where(c => c.Code.Contains("-"+codeToFind));
+					var selCountry = Countries.Where(c => c.Code.Contains("-"+codeToFind)).FirstOrDefault();
 
-					// First throws when no country has the region; the exception ends LoadAll
-					// early, so Bibles are not loaded on that path.
-					selCountry.First().IsSelected = true;
-					this.SetSelectedCountry(selCountry.First());
+					// When no country has the region, the selection falls back to "en-GB".
+					if (selCountry != null)
+					{
+						selCountry.IsSelected = true;
+						this.SetSelectedCountry(selCountry);
+					}
+					else
+						this.SelectedCountry = Countries.Where(c => c.Code == "en-GB").First();
 				}
 				else 
 				{
