@@ -371,53 +371,64 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
         }
 
         /// <summary>
-        /// The loading popup is hidden only at the end of the method. If an awaited call throws
-        /// inside this async void, the popup stays visible and the exception is not caught here.
+        /// The loading popup is hidden when the method ends. If an awaited call throws, the error
+        /// is reported and the generic error text is shown.
         /// </summary>
         async void GoogleSignup()
         {
             var _messenger = MvvmCross.Mvx.IoCProvider.Resolve<IMvxMessenger>();
             _messenger.Publish(new LoadingPopupMessage(this) { ShowIt = true });
-            User response = await _cloudService.SignUpWithGoogle();
-
-            var user = response;
-
-            await _cloudService.LoginAsync();
-
-            if (user != null)
+            try
             {
-                var table = _cloudService.GetTable<User>();
-                var users = await table.ReadItemsAsyncWhere(u => u.GoogleId == user.GoogleId);
+                User response = await _cloudService.SignUpWithGoogle();
 
-                // An account with this Google id already exists, so this logs in and closes
-                // instead of registering. If LoginAsync returns null, the page stays open and no
-                // error is shown.
-                if (users.Count() > 0)
+                var user = response;
+
+                await _cloudService.LoginAsync();
+
+                if (user != null)
                 {
-                    var authenticateResponse = await _cloudService.LoginAsync();
-                    if (authenticateResponse != null)
+                    var table = _cloudService.GetTable<User>();
+                    var users = await table.ReadItemsAsyncWhere(u => u.GoogleId == user.GoogleId);
+
+                    // An account with this Google id already exists, so this logs in and closes
+                    // instead of registering. If LoginAsync returns null, the page stays open and no
+                    // error is shown.
+                    if (users.Count() > 0)
                     {
-                        Close();
+                        var authenticateResponse = await _cloudService.LoginAsync();
+                        if (authenticateResponse != null)
+                        {
+                            Close();
+                        }
+                    }
+                    else
+                    {
+                        // No account exists yet, so the social profile is kept and the user moves on
+                        // to choose a username and preferences.
+                        _socialUser = user;
+
+                        CreatingAccount = false;
+                        SecondStep = true;
+                        FirstStep = false;
                     }
                 }
                 else
                 {
-                    // No account exists yet, so the social profile is kept and the user moves on
-                    // to choose a username and preferences.
-                    _socialUser = user;
-
-                    CreatingAccount = false;
-                    SecondStep = true;
-                    FirstStep = false;
+                    ErrorText = _languageConverter.Convert("_genericRegError");
+                    ThereIsAnError = true;
                 }
             }
-            else
+            catch (Exception ex)
             {
+                Crashes.TrackError(ex);
                 ErrorText = _languageConverter.Convert("_genericRegError");
                 ThereIsAnError = true;
             }
-
-            _messenger.Publish(new LoadingPopupMessage(this) { ShowIt = false });
+            finally
+            {
+                _messenger.Publish(new LoadingPopupMessage(this) { ShowIt = false });
+            }
         }
 
         /// <summary>
@@ -429,39 +440,50 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
             var _messenger = MvvmCross.Mvx.IoCProvider.Resolve<IMvxMessenger>();
             _messenger.Publish(new LoadingPopupMessage(this) { ShowIt = true });
 
-            var response = await _cloudService.SignUpWithFacebook();
-
-            var user = response;
-
-            if (user != null)
+            try
             {
-                var table = _cloudService.GetTable<User>();
-                var users = await table.ReadItemsAsyncWhere(u => u.FacebookId == user.FacebookId);
+                var response = await _cloudService.SignUpWithFacebook();
 
-                if (users.Count() > 0)
+                var user = response;
+
+                if (user != null)
                 {
-                    var authenticateResponse = await _cloudService.LoginAsync();
-                    if (authenticateResponse != null)
+                    var table = _cloudService.GetTable<User>();
+                    var users = await table.ReadItemsAsyncWhere(u => u.FacebookId == user.FacebookId);
+
+                    if (users.Count() > 0)
                     {
-                        Close();
+                        var authenticateResponse = await _cloudService.LoginAsync();
+                        if (authenticateResponse != null)
+                        {
+                            Close();
+                        }
+                    }
+                    else
+                    {
+                        _socialUser = user;
+
+                        CreatingAccount = false;
+                        SecondStep = true;
+                        FirstStep = false;
                     }
                 }
                 else
                 {
-                    _socialUser = user;
-
-                    CreatingAccount = false;
-                    SecondStep = true;
-                    FirstStep = false;
+                    ErrorText = _languageConverter.Convert("_genericRegError");
+                    ThereIsAnError = true;
                 }
             }
-            else
+            catch (Exception ex)
             {
+                Crashes.TrackError(ex);
                 ErrorText = _languageConverter.Convert("_genericRegError");
                 ThereIsAnError = true;
             }
-
-            _messenger.Publish(new LoadingPopupMessage(this) { ShowIt = false });
+            finally
+            {
+                _messenger.Publish(new LoadingPopupMessage(this) { ShowIt = false });
+            }
         }
 
         /// <summary>
@@ -534,8 +556,8 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
         }
 
         /// <summary>
-        /// Returns false with ErrorText set on every failure path. The exception path is the one
-        /// exception: it only reports to App Center and leaves ErrorText unchanged.
+        /// Returns false with ErrorText set on every failure path. The exception path also
+        /// reports to App Center.
         /// </summary>
         private async Task<bool> Register()
         {
@@ -563,7 +585,7 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
                         // Only the time of day matters here. The chosen offset is added to
                         // DateTime.MinValue, so 07:30 is stored as 0001-01-01 07:30 with a zero
                         // offset.
-                        _socialUser.DailyNotificationTime = new DateTimeOffset(DateTime.MinValue.ToUniversalTime().Add(SelectedHour.Hour));
+                        _socialUser.DailyNotificationTime = new DateTimeOffset(DateTime.MinValue.Add(SelectedHour.Hour), TimeSpan.Zero);
                         _socialUser.IsDailyNotificationEnabled = IsDailyNotificationEnabled;
                         _socialUser.IsContactEnabled = IsContactEnabled;
 
@@ -625,7 +647,7 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
                           	// empty result throws, and the catch below swallows it.
                           	var user = await table.ReadItemsAsyncWhere(u => u.Username == _username);
 
-                                user.FirstOrDefault().DailyNotificationTime = new DateTimeOffset(DateTime.MinValue.ToUniversalTime().Add(SelectedHour.Hour));
+                                user.FirstOrDefault().DailyNotificationTime = new DateTimeOffset(DateTime.MinValue.Add(SelectedHour.Hour), TimeSpan.Zero);
                                 user.FirstOrDefault().IsDailyNotificationEnabled = IsDailyNotificationEnabled;
                                 user.FirstOrDefault().IsContactEnabled = IsContactEnabled;
                                 await table.UpdateItemAsync(user.FirstOrDefault());
@@ -648,6 +670,7 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
+                ErrorText = _languageConverter.Convert("_genericRegError");
                 return false;
             }
         }
