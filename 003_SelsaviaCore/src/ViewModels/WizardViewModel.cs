@@ -230,7 +230,7 @@ namespace Selsavia.Core.ViewModels
             }
             catch (Exception e)
             {
-
+                Log.Error(e, "Loading the Bible catalogue failed");
             }
             // Runs even after an exception, so the spinner always stops.
             IsLoading = false;
