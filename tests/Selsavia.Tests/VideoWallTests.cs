@@ -297,6 +297,10 @@ namespace Selsavia.Tests
                 });
                 await CloseFeed(feed);
                 await OnMain(() => Assert.DoesNotContain(vm.Previews, p => p.IsLoadingVideo || p.IsVideoPlaying));
+
+                // Back on the wall, the same tile opens its feed again.
+                var (again, _) = await OpenFeed(wall, ids[1]);
+                await CloseFeed(again);
             }
             finally
             {
@@ -591,7 +595,6 @@ namespace Selsavia.Tests
                 back.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(back);
             });
             await _app.WaitUntil(() => AppFixture.ShownPage is VideoWallTabPage, "the wall again");
-            await OnMain(async () => Wall(await WallPage()).SelectedItem = null);
         }
 
         private async Task<SharePopup> OpenSharePopup(Page feed, VideoPreview tile)

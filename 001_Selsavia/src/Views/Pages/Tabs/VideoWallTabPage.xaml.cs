@@ -251,7 +251,10 @@ namespace Selsavia.Views.Pages.Tabs
 				var VideoWallListPage = new VideoWallListPage();
 				VideoWallListPage.BindingContext = new MvvmCross.Binding.BindingContext.MvxBindingContext(tabVideoWallListViewModel);
 				if (_collectionView.SelectedItem != null)
+				{
 					await Navigation.PushAsync(VideoWallListPage);
+					_collectionView.SelectedItem = null;
+				}
 			}
 		}
 
