@@ -455,9 +455,9 @@ namespace Selsavia.Views.Pages.Tabs
           {
             if (_collectionView.ItemsSource.Count() < 24)
             {
-              // The wall height is one ItemHeight per full row of three. Integer division drops a
-              // partial row, so 10 items give 3 rows.
-              vm.WallHeight = vm.ItemHeight * (_collectionView.ItemsSource.Count() / 3);
+              // The wall height is one ItemHeight per row of three, rounded up to count a partial
+              // row, so 10 items give 4 rows.
+              vm.WallHeight = vm.ItemHeight * ((_collectionView.ItemsSource.Count() + 2) / 3);
               ScrollView.ForceLayout();
             }
             else
