@@ -91,7 +91,8 @@ namespace Selsavia.Views.Popups
 			var sbAnimation = new Animation(v => _bottomPopup.TranslationY = v, 0, _bottomPopup.Height, Easing.SinIn);
 			sbAnimation.Commit(this, "ShowPopup", length: 200, easing: Xamarin.Forms.Easing.Linear, finished: async (d, b) =>
 			{
-				((Grid)Parent).Children.Remove(this);
+				if (Parent != null)
+					((Grid)Parent).Children.Remove(this);
 			});
 		}
 	}
