@@ -32,7 +32,7 @@ using Xunit;
 
 namespace Selsavia.Tests
 {
-    /// <summary>Start-up, sign-in, registration and sign-out (jobs J1-J3, J7-J13).</summary>
+    /// <summary>Start-up, sign-in, registration and sign-out.</summary>
     [Collection("App")]
     public class AccountTests
     {
@@ -48,7 +48,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J1_TheWelcomeScreenSignsTheSavedUserInThenShowsHome()
+        public async Task TheWelcomeScreenSignsTheSavedUserInThenShowsHome()
         {
             var user = await _app.SignInNewUser();
             var stored = await _app.OnMain(() => AppFixture.Resolve<ILoginProvider>().RetrieveTokenFromSecureStore());
@@ -78,7 +78,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J1_ReconnectingAfterBeingOfflineSignsTheSavedUserInAgain()
+        public async Task ReconnectingAfterBeingOfflineSignsTheSavedUserInAgain()
         {
             var user = await _app.SignInNewUser();
             await _app.OnMain(() =>
@@ -99,7 +99,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J2_TheWizardShowsNoConnectionAndReloadsTheBiblesWhenOnlineAgain()
+        public async Task TheWizardShowsNoConnectionAndReloadsTheBiblesWhenOnlineAgain()
         {
             await _app.EnsureHome();
             await _app.OnMain(() => AppFixture.Resolve<IMvxNavigationService>().Navigate<WizardViewModel>());
@@ -126,7 +126,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J3_HomeSwitchesTabOnGoToHomePageTabMessage()
+        public async Task HomeSwitchesTabOnGoToHomePageTabMessage()
         {
             var home = await _app.EnsureHome();
             var messenger = AppFixture.Resolve<IMvxMessenger>();
@@ -141,7 +141,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J7_SignInMarksTheFieldOfEachFailure()
+        public async Task SignInMarksTheFieldOfEachFailure()
         {
             var user = await _app.SignInNewUser();
             await _app.OnMain(() => _cloud.Logout());
@@ -160,7 +160,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J8_SocialSignInEndsInTheNoUserBranchWithoutTheProvidersProfile()
+        public async Task SocialSignInEndsInTheNoUserBranchWithoutTheProvidersProfile()
         {
             await SignOut();
             var login = await _app.ShowLogin();
@@ -187,7 +187,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J9_ThePasswordPageOpensTheResetLinkAndClosesOnTheRedirect()
+        public async Task ThePasswordPageOpensTheResetLinkAndClosesOnTheRedirect()
         {
             var user = await _app.SignInNewUser();
             await _app.OnMain(() => _cloud.Logout());
@@ -211,7 +211,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J10_J11_RegistrationInTwoStepsCreatesTheUserAndSignsIn()
+        public async Task RegistrationInTwoStepsCreatesTheUserAndSignsIn()
         {
             await SignOut();
             await _app.OnMain(() => AppFixture.Resolve<INavigationController>().ShowSignup());
@@ -259,7 +259,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J11_RegistrationReportsFieldErrorsTakenNamesAndSignUpFailures()
+        public async Task RegistrationReportsFieldErrorsTakenNamesAndSignUpFailures()
         {
             await SignOut();
             var taken = await SignUp();
@@ -297,7 +297,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J12_ASocialUserCompletesRegistrationWithAFreeUsername()
+        public async Task ASocialUserCompletesRegistrationWithAFreeUsername()
         {
             await SignOut();
             var taken = await SignUp();
@@ -346,7 +346,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J12_GoogleOnStepTwoWithoutTheProvidersProfileSignsNobodyIn()
+        public async Task GoogleOnStepTwoWithoutTheProvidersProfileSignsNobodyIn()
         {
             await SignOut();
             await GoogleOnStepTwo();
@@ -354,7 +354,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J12_ANewStartAfterAGoogleAttemptSignsInTheUserWhoSignedInSince()
+        public async Task ANewStartAfterAGoogleAttemptSignsInTheUserWhoSignedInSince()
         {
             await SignOut();
             await GoogleOnStepTwo();
@@ -394,7 +394,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J13_SignOutReturnsTheProfileToGuest()
+        public async Task SignOutReturnsTheProfileToGuest()
         {
             await _app.SignInNewUser();
             var profile = await ProfileTab();
@@ -411,7 +411,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J13_DeleteAccountRemovesTheUserAndItsSignIn()
+        public async Task DeleteAccountRemovesTheUserAndItsSignIn()
         {
             var user = await _app.SignInNewUser();
             var profile = await ProfileTab();

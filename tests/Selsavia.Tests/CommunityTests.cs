@@ -27,7 +27,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J34_TabListsMyGroupsSearchesShownGroupsAndRoutesTaps()
+        public async Task TabListsMyGroupsSearchesShownGroupsAndRoutesTaps()
         {
             var me = await _app.SignInNewUser();
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -69,7 +69,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J35_JoinThroughThePopupAddsTheMemberAndOpensTheWall()
+        public async Task JoinThroughThePopupAddsTheMemberAndOpensTheWall()
         {
             var owner = await _app.SignInNewUser();
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -91,7 +91,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J36_CreateUploadsTheIconPostsTheGroupAndOffersTheInviteLink()
+        public async Task CreateUploadsTheIconPostsTheGroupAndOffersTheInviteLink()
         {
             var me = await _app.SignInNewUser();
             var (page, create, cvm) = await OpenCreate();
@@ -126,7 +126,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J37_WallShowsTodaysVideosOfMembersNewestFirstThenOlderPages()
+        public async Task WallShowsTodaysVideosOfMembersNewestFirstThenOlderPages()
         {
             var me = await _app.SignInNewUser();
             var id = await PostGroup("Wall " + Guid.NewGuid().ToString("N").Substring(0, 8), false, me.Id);
@@ -168,7 +168,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J38_MemberLeavesTheGroupFromItsWall()
+        public async Task MemberLeavesTheGroupFromItsWall()
         {
             var owner = await _app.SignInNewUser();
             var id = await PostGroup("Leave " + Guid.NewGuid().ToString("N").Substring(0, 8), false, owner.Id);
@@ -183,7 +183,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J39_AdminChangesIconPrivacyAdminsAndMembersSharesThenDeletes()
+        public async Task AdminChangesIconPrivacyAdminsAndMembersSharesThenDeletes()
         {
             var me = await _app.SignInNewUser();
             var id = await PostGroup("Admin " + Guid.NewGuid().ToString("N").Substring(0, 8), true, me.Id);
@@ -227,7 +227,7 @@ namespace Selsavia.Tests
         }
 
         [Fact]
-        public async Task J40_InviteLinkOpensTheAppStoresTheInvitationAndTheTabOffersIt()
+        public async Task InviteLinkOpensTheAppStoresTheInvitationAndTheTabOffersIt()
         {
             var owner = await _app.SignInNewUser();
             var id = await PostGroup("Invite " + Guid.NewGuid().ToString("N").Substring(0, 8), false, owner.Id);

@@ -34,7 +34,7 @@ using Xunit;
 namespace Selsavia.Tests
 {
     /// <summary>
-    /// The video wall tab (J22-J29). Videos are made as the app's upload makes them: a file in Azurite's incoming
+    /// The video wall tab. Videos are made as the app's upload makes them: a file in Azurite's incoming
     /// container, then the Logic App stand-in turns the metadata into a VideoDetail row. "Today" is set through
     /// MainActivity's UI-test date hook; the rows a test made are deleted afterwards.
     /// </summary>
