@@ -155,8 +155,8 @@ namespace Selsavia.Views.Pages.Registration
         { }
 
         /// <summary>
-        /// One popup instance is reused for every message. Hiding closes it but leaves it in
-        /// MainGrid.
+        /// One popup instance is reused for every message. Hiding closes it, and its Close takes
+        /// it out of MainGrid.
         /// </summary>
         private void ShowHideLoading(LoadingPopupMessage m)
         {
