@@ -59,10 +59,10 @@ namespace Selsavia.Views.Pages
             var logprovider = Mvx.IoCProvider.Resolve<MvvmCross.Logging.IMvxLogProvider>();
             var navigationService = Mvx.IoCProvider.Resolve<MvvmCross.Navigation.IMvxNavigationService>();
             _messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
-            var wordPreferenceRep = Mvx.IoCProvider.Resolve<ILanguageConverter>();
+            var languageConverter = Mvx.IoCProvider.Resolve<ILanguageConverter>();
             var cloudService = Mvx.IoCProvider.Resolve<ICloudService>();
-            var storageService = Mvx.IoCProvider.Resolve<IMemoryService>();
-            var backgroundService = Mvx.IoCProvider.Resolve<Core.Interfaces.SyncRepositories.ILikeRepository>();
+            var memoryService = Mvx.IoCProvider.Resolve<IMemoryService>();
+            var likeRepository = Mvx.IoCProvider.Resolve<Core.Interfaces.SyncRepositories.ILikeRepository>();
             var userActivityRepo = Mvx.IoCProvider.Resolve<Core.Interfaces.SyncRepositories.IUserActivityRepository>();
             var videoRepo = Mvx.IoCProvider.Resolve<IVideoRepo>();
             var getPlatformService = Mvx.IoCProvider.Resolve<IGetPlatformService>();
@@ -70,24 +70,24 @@ namespace Selsavia.Views.Pages
             // Each tab gets its own view model wrapped in an MvxBindingContext instead of
             // inheriting the page's HomeViewModel.
             _passage.BindingContext = new MvvmCross.Binding.BindingContext.MvxBindingContext()
-            { DataContext = new HomeTabViewModel(wordPreferenceRep, cloudService, 
+            { DataContext = new HomeTabViewModel(languageConverter, cloudService, 
                 bibleRepo, localProperties, navigationController, logprovider, navigationService, 
                 _messenger, recordedVideoRepo) };
 
             _community.BindingContext = new MvvmCross.Binding.BindingContext.MvxBindingContext()
-            { DataContext = new CommunityTabViewModel(wordPreferenceRep, cloudService, 
+            { DataContext = new CommunityTabViewModel(languageConverter, cloudService, 
                 bibleRepo, localProperties, navigationController, 
-                logprovider, navigationService, userActivityRepo, _messenger, wordPreferenceRep, communityGroupRepo, getPlatformService) };
+                logprovider, navigationService, userActivityRepo, _messenger, languageConverter, communityGroupRepo, getPlatformService) };
 
             _profile.BindingContext = new MvvmCross.Binding.BindingContext.MvxBindingContext()
-            { DataContext = new ProfileTabViewModel(wordPreferenceRep, cloudService, 
+            { DataContext = new ProfileTabViewModel(languageConverter, cloudService, 
                 bibleRepo, localProperties, navigationController, 
-                logprovider, navigationService, userActivityRepo, _messenger, wordPreferenceRep) };
+                logprovider, navigationService, userActivityRepo, _messenger, languageConverter) };
 
             _videoWall.BindingContext = new MvvmCross.Binding.BindingContext.MvxBindingContext()
-            { DataContext = new VideoWallTabViewModel(backgroundService, 
+            { DataContext = new VideoWallTabViewModel(likeRepository, 
                 cloudService, localProperties, navigationController, 
-                logprovider, navigationService, recordedVideoRepo, _messenger, bibleRepo, storageService, videoRepo, wordPreferenceRep) };
+                logprovider, navigationService, recordedVideoRepo, _messenger, bibleRepo, memoryService, videoRepo, languageConverter) };
 
             // Handlers run on the main thread because they change CurrentPage.
             _tabChangeRequestMessage = _messenger.SubscribeOnMainThread<GoToHomePageTabMessage>(OnTabChangeRequested);
