@@ -46,10 +46,10 @@ namespace Selsavia.Views.Pages.Tabs
                 var logger = Mvx.IoCProvider.Resolve<IMvxLogProvider>();
                 var likeRepo = Mvx.IoCProvider.Resolve<ILikeRepository>();
                 var localProp = Mvx.IoCProvider.Resolve<ILocalPropertiesService>();
-                var videoRepo = Mvx.IoCProvider.Resolve<IRecordedVideoRepo>();
+                var recordedVideoRepo = Mvx.IoCProvider.Resolve<IRecordedVideoRepo>();
                 var bibleRepo = Mvx.IoCProvider.Resolve<IBibleRepo>();
                 var memory = Mvx.IoCProvider.Resolve<IMemoryService>();
-                var tableRepo = Mvx.IoCProvider.Resolve<IVideoRepo>();
+                var videoRepo = Mvx.IoCProvider.Resolve<IVideoRepo>();
                 var langConv = Mvx.IoCProvider.Resolve<ILanguageConverter>();
                 var commGroupRepo = Mvx.IoCProvider.Resolve<ICommunityGroupRepo>();
                 // Built by hand around the sender's group and bound directly, not through view
@@ -65,11 +65,11 @@ namespace Selsavia.Views.Pages.Tabs
                     nav,
                     logger,
                     navService,
-                    videoRepo,
+                    recordedVideoRepo,
                     messenger,
                     bibleRepo,
                     memory,
-                    tableRepo,
+                    videoRepo,
                     langConv,
                     commGroupRepo);
                 var page = new CommunityGroupVideoWallPage();
