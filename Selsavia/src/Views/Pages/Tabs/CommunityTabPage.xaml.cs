@@ -49,7 +49,7 @@ namespace Selsavia.Views.Pages.Tabs
             var selector = (CommunityGroupItemTemplateSelector)Resources["CommunityGroupItemTemplateSelector"];
             selector.NewGroup = CreateGroupCellTemplate();
             selector.MyGroup = new DataTemplate(CreateCommunityGroupCell);
-            selector.UnjoinedGroup = new DataTemplate(new ch { parentValues = new object[] { this } }.LoadDataTemplate);
+            selector.UnjoinedGroup = new DataTemplate(new UnjoinedGroupCellTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
             _communityGroupListView.ItemTapped += CommunityBoardListView_OnItemTapped;
             _alreadyMemberToast.PropertyChanged += _alreadyMemberToast_PropertyChanged;
             _groupDoesNotExistToast.PropertyChanged += _groupDoesNotExistToast_PropertyChanged;
@@ -488,20 +488,20 @@ namespace Selsavia.Views.Pages.Tabs
             return (Color)Application.Current.Resources["darkText"];
         }
 
-        private sealed partial class ch
+        private sealed partial class UnjoinedGroupCellTemplate
         {
             internal object[] parentValues;
 
             internal object LoadDataTemplate()
             {
-                Xamarin.Forms.ColumnDefinition columnDefinition = new Xamarin.Forms.ColumnDefinition { Width = GridLength.Auto };
+                Xamarin.Forms.ColumnDefinition iconColumn = new Xamarin.Forms.ColumnDefinition { Width = GridLength.Auto };
                 // The star column takes the width left after the auto icon column and the 30
                 // spacing, so long names truncate at the tail instead of pushing the row wider.
-                Xamarin.Forms.ColumnDefinition columnDefinition0 = new Xamarin.Forms.ColumnDefinition { Width = new GridLength(1.0, GridUnitType.Star) };
+                Xamarin.Forms.ColumnDefinition nameColumn = new Xamarin.Forms.ColumnDefinition { Width = new GridLength(1.0, GridUnitType.Star) };
 
                 Xamarin.Forms.Grid grid = new Xamarin.Forms.Grid { ColumnSpacing = 30.0 };
-                grid.ColumnDefinitions.Add(columnDefinition);
-                grid.ColumnDefinitions.Add(columnDefinition0);
+                grid.ColumnDefinitions.Add(iconColumn);
+                grid.ColumnDefinitions.Add(nameColumn);
 
                 // The same placeholder is used while the icon loads and when it fails, so a row
                 // never shows an empty circle.
@@ -533,41 +533,41 @@ namespace Selsavia.Views.Pages.Tabs
                     Content = cachedImage
                 };
 
-                Xamarin.Forms.StackLayout stackLayout = new Xamarin.Forms.StackLayout();
-                Grid.SetColumn(stackLayout, 0);
-                stackLayout.Children.Add(frame);
-                grid.Children.Add(stackLayout);
+                Xamarin.Forms.StackLayout iconLayout = new Xamarin.Forms.StackLayout();
+                Grid.SetColumn(iconLayout, 0);
+                iconLayout.Children.Add(frame);
+                grid.Children.Add(iconLayout);
 
-                Xamarin.Forms.StackLayout stackLayout0 = new Xamarin.Forms.StackLayout { VerticalOptions = LayoutOptions.CenterAndExpand };
-                Grid.SetColumn(stackLayout0, 1);
+                Xamarin.Forms.StackLayout nameLayout = new Xamarin.Forms.StackLayout { VerticalOptions = LayoutOptions.CenterAndExpand };
+                Grid.SetColumn(nameLayout, 1);
 
-                Xamarin.Forms.Label label = new Xamarin.Forms.Label
+                Xamarin.Forms.Label nameLabel = new Xamarin.Forms.Label
                 {
                     HorizontalTextAlignment = TextAlignment.Start,
                     VerticalTextAlignment = TextAlignment.Center,
                     LineBreakMode = LineBreakMode.TailTruncation
                 };
-                label.TextColor = (Color)FindResource("darkText");
-                label.SetBinding(Label.TextProperty, "CommunityGroup.CommunityGroupName");
-                label.FontSize = 17.0;
-                stackLayout0.Children.Add(label);
+                nameLabel.TextColor = (Color)FindResource("darkText");
+                nameLabel.SetBinding(Label.TextProperty, "CommunityGroup.CommunityGroupName");
+                nameLabel.FontSize = 17.0;
+                nameLayout.Children.Add(nameLabel);
 
-                Xamarin.Forms.Label label0 = new Xamarin.Forms.Label
+                Xamarin.Forms.Label ownerLabel = new Xamarin.Forms.Label
                 {
                     Margin = new Thickness(0.0),
                     HorizontalTextAlignment = TextAlignment.Start,
                     VerticalTextAlignment = TextAlignment.Start,
                     VerticalOptions = LayoutOptions.Center
                 };
-                label0.FontSize = 13.0;
-                label0.SetBinding(Label.TextProperty, "Owner");
+                ownerLabel.FontSize = 13.0;
+                ownerLabel.SetBinding(Label.TextProperty, "Owner");
                 // The style is applied after FontSize is set, so any font size the style sets
                 // replaces 13; TextColor is set after it and overrides any colour in the style.
-                label0.Style = (Style)FindResource("BtnProfileOption");
-                label0.TextColor = (Color)FindResource("mediumGrey");
-                stackLayout0.Children.Add(label0);
+                ownerLabel.Style = (Style)FindResource("BtnProfileOption");
+                ownerLabel.TextColor = (Color)FindResource("mediumGrey");
+                nameLayout.Children.Add(ownerLabel);
 
-                grid.Children.Add(stackLayout0);
+                grid.Children.Add(nameLayout);
 
                 Xamarin.Forms.ViewCell viewCell = new Xamarin.Forms.ViewCell();
                 viewCell.View = grid;
