@@ -50,7 +50,7 @@ namespace Selsavia.Views.Pages.Tabs
             selector.NewGroup = CreateGroupCellTemplate();
             selector.MyGroup = new DataTemplate(CreateCommunityGroupCell);
             selector.UnjoinedGroup = new DataTemplate(new UnjoinedGroupCellTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
-            _communityGroupListView.ItemTapped += CommunityBoardListView_OnItemTapped;
+            _communityGroupListView.ItemTapped += CommunityGroupListView_OnItemTapped;
             _alreadyMemberToast.PropertyChanged += _alreadyMemberToast_PropertyChanged;
             _groupDoesNotExistToast.PropertyChanged += _groupDoesNotExistToast_PropertyChanged;
         }
@@ -197,9 +197,9 @@ namespace Selsavia.Views.Pages.Tabs
                 _selectedGroup.CommunityGroup.GroupMembers.Add(model);
                 // The video wall view model is constructed by hand here, so every dependency is
                 // resolved from the IoC container above.
-                var vwvm = new CommunityGroupVideoWallViewModel(_selectedGroup, likeRepo, cloudService, localProperties, nav, logProvider, navService, recordedVideoRepo, messenger, bibleRepo, memoryService, videoRepo, langConverter, commRepo);
-                var p = new CommunityGroupVideoWallPage() { BindingContext = new MvxBindingContext(vwvm) };
-                await Navigation.PushAsync(p);
+                var wallViewModel = new CommunityGroupVideoWallViewModel(_selectedGroup, likeRepo, cloudService, localProperties, nav, logProvider, navService, recordedVideoRepo, messenger, bibleRepo, memoryService, videoRepo, langConverter, commRepo);
+                var wallPage = new CommunityGroupVideoWallPage() { BindingContext = new MvxBindingContext(wallViewModel) };
+                await Navigation.PushAsync(wallPage);
             }
 
 
@@ -242,7 +242,7 @@ namespace Selsavia.Views.Pages.Tabs
         /// placeholder, invitation, non-member, then member. Invitation comes before the membership
         /// check so an invited user is offered the join prompt whatever IsMember says.
         /// </summary>
-        private async void CommunityBoardListView_OnItemTapped(object sender, ItemTappedEventArgs e)
+        private async void CommunityGroupListView_OnItemTapped(object sender, ItemTappedEventArgs e)
         {
             // Clearing the selection lets the same row raise ItemTapped again on the next tap.
             _communityGroupListView.SelectedItem = null;
@@ -286,11 +286,11 @@ namespace Selsavia.Views.Pages.Tabs
                 if (grp != null && grp.IsNewGroup != null && grp.IsNewGroup == true)
                 {
 
-                    var viewModelCGC = new CommunityGroupCreateViewModel(communityGroupRepository,
+                    var createViewModel = new CommunityGroupCreateViewModel(communityGroupRepository,
                         languageConverter, cloudService, navigationController, logger, navService,messenger, permission, blobStorageRepo);
 
-                    var pageCGC = new CommunityGroupCreatePage { BindingContext = new MvxBindingContext(viewModelCGC) };
-                    await Navigation.PushAsync(pageCGC);
+                    var createPage = new CommunityGroupCreatePage { BindingContext = new MvxBindingContext(createViewModel) };
+                    await Navigation.PushAsync(createPage);
                 }
                 // Invitation overrules the IsMember property
                 else if (grp != null && grp.IsInvitation)
@@ -325,12 +325,12 @@ namespace Selsavia.Views.Pages.Tabs
 
                     // Members go straight to the video wall, built from the same resolved services
                     // as the other branches.
-                    var viewModel2 = new CommunityGroupVideoWallViewModel(grp, likeRepo, cloudService, localPropertyService,
+                    var wallViewModel = new CommunityGroupVideoWallViewModel(grp, likeRepo, cloudService, localPropertyService,
                         navigationController, logger, navService, recordedVideoRepo, messenger, bibleRepo, memoryService, videoRepo,
                         languageConverter, communityGroupRepository);
-                    var page2 = new CommunityGroupVideoWallPage { BindingContext = new MvxBindingContext(viewModel2) };
+                    var wallPage = new CommunityGroupVideoWallPage { BindingContext = new MvxBindingContext(wallViewModel) };
 
-                    await Navigation.PushAsync(page2);
+                    await Navigation.PushAsync(wallPage);
 
                 }
 
