@@ -40,7 +40,7 @@ namespace Selsavia.Views.Pages.Tabs
     private LoadingPopup _lp = new LoadingPopup();
     private int _lFirstVisibleItemIndex = 0;
     private int _lLastVisibleItemIndex = 0;
-    private DateTime _lastTicks = DateTime.Now;
+    private DateTime _lastInitTime = DateTime.Now;
 
     public CommunityGroupVideoWallPage()
     {
@@ -148,13 +148,13 @@ namespace Selsavia.Views.Pages.Tabs
       // grid.
       if (!MainGrid.Children.Any(item => item.GetType() == typeof(CommunityGroupJoinPopup)))
       {
-        CommunityGroupJoinPopup cgj = new CommunityGroupJoinPopup()
+        CommunityGroupJoinPopup joinPopup = new CommunityGroupJoinPopup()
         {
           BindingContext = new Selsavia.Core.ViewModels.Popup.CommunityGroupJoinPopupViewModel(title, cancelText, imageSouce, owner)
         };
-        cgj.YesButton.Clicked += OnPopupYesButton;
-        MainGrid.Children.Add(cgj);
-        cgj.Show();
+        joinPopup.YesButton.Clicked += OnPopupYesButton;
+        MainGrid.Children.Add(joinPopup);
+        joinPopup.Show();
       }
     }
 
@@ -194,12 +194,12 @@ namespace Selsavia.Views.Pages.Tabs
 
     private void ShowToast()
     {
-      Animation toastAnimation = new Animation(v => _volumeToast.Opacity = v, 0, 1, Easing.SinIn);
-      Animation toastAnimation2 = new Animation(v => _volumeToast.Scale = v, 0.5, 1, Easing.SinIn);
+      Animation fadeAnimation = new Animation(v => _volumeToast.Opacity = v, 0, 1, Easing.SinIn);
+      Animation scaleAnimation = new Animation(v => _volumeToast.Scale = v, 0.5, 1, Easing.SinIn);
 
       var parent = new Animation();
-      parent.Add(0, 1, toastAnimation);
-      parent.Add(0, 1, toastAnimation2);
+      parent.Add(0, 1, fadeAnimation);
+      parent.Add(0, 1, scaleAnimation);
 
       // Fades and scales the toast in over one second, holds it for three, then fades it out. Both
       // animations share the "HintAnimation" handle, so starting one replaces any that is still
@@ -213,12 +213,12 @@ namespace Selsavia.Views.Pages.Tabs
 
     private void HideToast()
     {
-      Animation toastAnimation = new Animation(v => _volumeToast.Opacity = v, 1, 0, Easing.SinOut);
-      Animation toastAnimation2 = new Animation(v => _volumeToast.Scale = v, 1, 0.5, Easing.SinOut);
+      Animation fadeAnimation = new Animation(v => _volumeToast.Opacity = v, 1, 0, Easing.SinOut);
+      Animation scaleAnimation = new Animation(v => _volumeToast.Scale = v, 1, 0.5, Easing.SinOut);
 
       var parent = new Animation();
-      parent.Add(0, 1, toastAnimation);
-      parent.Add(0, 1, toastAnimation2);
+      parent.Add(0, 1, fadeAnimation);
+      parent.Add(0, 1, scaleAnimation);
 
       parent.Commit(this, "HintAnimation", length: 500, easing: Easing.Linear);
     }
@@ -242,9 +242,9 @@ namespace Selsavia.Views.Pages.Tabs
         {
           // A second throttle across settled ranges: vm.Init runs at most once per second even
           // when several observers finish close together.
-          if (DateTime.Now.Subtract(_lastTicks).TotalMilliseconds > 1000)
+          if (DateTime.Now.Subtract(_lastInitTime).TotalMilliseconds > 1000)
           {
-            _lastTicks = DateTime.Now;
+            _lastInitTime = DateTime.Now;
             vm.Init(_lFirstVisibleItemIndex, _lLastVisibleItemIndex);
             if (Device.RuntimePlatform == Device.Android)
             {
@@ -385,15 +385,15 @@ namespace Selsavia.Views.Pages.Tabs
         videoPreviews.AddRange(group);
       }
 
-      var vmP = new CommunityGroupVideoFeedViewModel(messenger, cloudService, localPropertiesService,
+      var feedViewModel = new CommunityGroupVideoFeedViewModel(messenger, cloudService, localPropertiesService,
         navController, logProvider, navService, videoPreviews, (VideoPreview)_collectionView.SelectedItem);
 
-      var pageP = new CommunityGroupVideoFeedPage();
+      var feedPage = new CommunityGroupVideoFeedPage();
 
-      pageP.BindingContext = new MvxBindingContext() { DataContext = vmP };
+      feedPage.BindingContext = new MvxBindingContext() { DataContext = feedViewModel };
       if (_collectionView.SelectedItem != null)
       {
-        await Navigation.PushAsync(pageP);
+        await Navigation.PushAsync(feedPage);
         _collectionView.SelectedItem = null;
       }
     }
@@ -490,8 +490,8 @@ namespace Selsavia.Views.Pages.Tabs
         return;
       }
 
-      double scrollOff = TopBar.Height - 20 + MainFrame.Height - ScrollView.Height;
-      if (e.ScrollY > (scrollOff))
+      double maxScroll = TopBar.Height - 20 + MainFrame.Height - ScrollView.Height;
+      if (e.ScrollY > (maxScroll))
       {
         ScrollView.ScrollToAsync(0, 0, false);
         return;
@@ -536,15 +536,15 @@ namespace Selsavia.Views.Pages.Tabs
       var ci = new System.Globalization.CultureInfo(Selsavia.Core.Constants.GenericConstants.CurrentLanguage);
       System.Threading.Thread.CurrentThread.CurrentCulture = ci;
 
-      var vmN = BindingContext.DataContext as CommunityGroupVideoWallViewModel;
+      var viewModel = BindingContext.DataContext as CommunityGroupVideoWallViewModel;
 
-      if (vmN != null)
+      if (viewModel != null)
       {
         if (Application.Current.MainPage != null)
         {
           // Three columns across the page width, less 56 units of margins. A 416-wide page gives
           // an ItemHeight of 120.
-          vmN.ItemHeight = (int)(Application.Current.MainPage.Width - 56) / 3;
+          viewModel.ItemHeight = (int)(Application.Current.MainPage.Width - 56) / 3;
         }
 
 
@@ -554,11 +554,11 @@ namespace Selsavia.Views.Pages.Tabs
         {
           // iOS loads more through the collection view's threshold command. Other platforms set
           // ManuallyLoadMore and rely on the LoadMore call in StartTimeObserver.
-          _collectionView.RemainingItemsThresholdReachedCommand = vmN.RemainingItemsThresholdReachedCommand;
+          _collectionView.RemainingItemsThresholdReachedCommand = viewModel.RemainingItemsThresholdReachedCommand;
         }
         else
         {
-          vmN.ManuallyLoadMore = true;
+          viewModel.ManuallyLoadMore = true;
         }
       }
     }

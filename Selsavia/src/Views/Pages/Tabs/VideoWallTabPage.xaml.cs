@@ -32,7 +32,7 @@ namespace Selsavia.Views.Pages.Tabs
 		bool _isVisible;
 		FiltersPopup Filters = new FiltersPopup();
 		IMvxMessenger _messenger;
-		DateTime _lastTicks = DateTime.Now;
+		DateTime _lastInitTime = DateTime.Now;
 		int _lFirstVisibleItemIndex;
 		int _lLastVisibleItemIndex;
 		bool activateHeightListener;
@@ -72,12 +72,12 @@ namespace Selsavia.Views.Pages.Tabs
 
 		void ShowToast()
 		{
-			Animation Horizontalanimation = new Animation((v) => _volumeToast.Opacity = v, 0, 1, Easing.SinIn);
-			Animation Verticalanimation = new Animation((v) => _volumeToast.Scale = v, 0.5, 1, Easing.SinIn);
+			Animation fadeAnimation = new Animation((v) => _volumeToast.Opacity = v, 0, 1, Easing.SinIn);
+			Animation scaleAnimation = new Animation((v) => _volumeToast.Scale = v, 0.5, 1, Easing.SinIn);
 
 			var parentAnimation = new Animation();
-			parentAnimation.Add(0, 1, Horizontalanimation);
-			parentAnimation.Add(0, 1, Verticalanimation);
+			parentAnimation.Add(0, 1, fadeAnimation);
+			parentAnimation.Add(0, 1, scaleAnimation);
 			// The toast fades and grows in over 1000 ms, stays for another 3000 ms, and then
 			// HideToast starts. Both use the "HintAnimation" name, so a new commit replaces the
 			// one that is running.
@@ -86,11 +86,11 @@ namespace Selsavia.Views.Pages.Tabs
 
 		void HideToast()
 		{
-			Animation Horizontalanimation = new Animation((v) => _volumeToast.Opacity = v, 1, 0, Easing.SinOut);
-			Animation Verticalanimation = new Animation((v) => _volumeToast.Scale = v, 1, 0.5, Easing.SinOut);
+			Animation fadeAnimation = new Animation((v) => _volumeToast.Opacity = v, 1, 0, Easing.SinOut);
+			Animation scaleAnimation = new Animation((v) => _volumeToast.Scale = v, 1, 0.5, Easing.SinOut);
 			var parentAnimation = new Animation();
-			parentAnimation.Add(0, 1, Horizontalanimation);
-			parentAnimation.Add(0, 1, Verticalanimation);
+			parentAnimation.Add(0, 1, fadeAnimation);
+			parentAnimation.Add(0, 1, scaleAnimation);
 			parentAnimation.Commit(this, "HintAnimation", 30, 500, Easing.Linear);
 		}
 
@@ -111,9 +111,9 @@ namespace Selsavia.Views.Pages.Tabs
 				{
 					// A second guard keeps Init from running more than once per second, even if
 					// two delayed observers both pass the index check.
-					if ((DateTime.Now.Subtract(_lastTicks).TotalMilliseconds > 1000))
+					if ((DateTime.Now.Subtract(_lastInitTime).TotalMilliseconds > 1000))
 					{
-						_lastTicks = DateTime.Now;
+						_lastInitTime = DateTime.Now;
 						currentContext.Init(_lFirstVisibleItemIndex, _lLastVisibleItemIndex);
 						// Android loads the next page by hand once the last visible index reaches
 						// the final preview. With a count of 60, LoadMore runs when the last index
@@ -329,8 +329,8 @@ namespace Selsavia.Views.Pages.Tabs
 				return;
 			}
 
-			var Baseline = (TopBar.Height - 20 + MainFrame.Height - ScrollView.Height);
-			if (e.ScrollY > Baseline)
+			var maxScroll = (TopBar.Height - 20 + MainFrame.Height - ScrollView.Height);
+			if (e.ScrollY > maxScroll)
 			{
 				ScrollView.ScrollToAsync(0, 0, false);
 			}
