@@ -20,12 +20,12 @@ namespace Selsavia.Views.Pages.Registration
         {
             InitializeComponent();
 
-            var _iMessenger = MvvmCross.Mvx.IoCProvider.Resolve<IMvxMessenger>();
+            var messenger = MvvmCross.Mvx.IoCProvider.Resolve<IMvxMessenger>();
             // The token is kept in a field because messenger subscriptions are held weakly and end
             // once the token is collected.
-            _loadingMessageToken = _iMessenger.SubscribeOnMainThread<LoadingPopupMessage>(LoadingPopupMessage =>
+            _loadingMessageToken = messenger.SubscribeOnMainThread<LoadingPopupMessage>(message =>
             {
-                ShowHideLoading(LoadingPopupMessage);
+                ShowHideLoading(message);
             });
 
         }
@@ -34,16 +34,16 @@ namespace Selsavia.Views.Pages.Registration
         {
             base.OnAppearing();
 
-            var mymodel = this.BindingContext.DataContext as RegBiblePreferencesViewModel;
-            if (mymodel != null)
+            var viewModel = this.BindingContext.DataContext as RegBiblePreferencesViewModel;
+            if (viewModel != null)
             {
                 // The overlay shows only until the view model is initialized; a message with
                 // ShowIt false hides it.
-                if (!mymodel.Initialized)
+                if (!viewModel.Initialized)
                 {
-                    var oo = new LoadingPopupMessage(this);
-                    oo.ShowIt = true;
-                    ShowHideLoading(oo);
+                    var loadingMessage = new LoadingPopupMessage(this);
+                    loadingMessage.ShowIt = true;
+                    ShowHideLoading(loadingMessage);
                 }
             }
 
@@ -57,11 +57,11 @@ namespace Selsavia.Views.Pages.Registration
 
                 _firstTime = false;
             }
-            else if (mymodel.RegCompleted)
+            else if (viewModel.RegCompleted)
             {
                 if (Device.RuntimePlatform == Device.iOS)
                 {
-                    mymodel.CloseFromView();
+                    viewModel.CloseFromView();
                 }
                 else
                     Navigation.PopAsync();
@@ -69,9 +69,9 @@ namespace Selsavia.Views.Pages.Registration
         }
         protected override void Back(object sender, EventArgs e)
         {
-            if (this.BindingContext.DataContext is BaseViewModel mymodel)
+            if (this.BindingContext.DataContext is BaseViewModel viewModel)
             {
-                mymodel.CloseCommand.Execute();
+                viewModel.CloseCommand.Execute();
             }
         }
 

@@ -64,9 +64,9 @@ namespace Selsavia.Views.Pages.Tabs
                 return;
             
             // Only one prompt is shown at a time; a new message is dropped while another is open.
-            var child = MainGrid.Children.Any(item => item.GetType() == typeof(BooleanChoosePopup));
+            var isPopupOpen = MainGrid.Children.Any(item => item.GetType() == typeof(BooleanChoosePopup));
 
-            if (child) return;
+            if (isPopupOpen) return;
             
             var popup = new BooleanChoosePopup();
             popup.BindingContext = msg.ViewModel;
@@ -155,22 +155,22 @@ namespace Selsavia.Views.Pages.Tabs
             // Space left for the countdown is the main page height minus the top bar and a fixed
             // 70 margin; it can go negative on a very small page.
             var maxHeight = Xamarin.Forms.Application.Current.MainPage.Height - TopBar.Height - 70;
-            var howMuchIsNecessary = _countDownContainer.Height;
+            var neededHeight = _countDownContainer.Height;
             // Nothing is scaled when the panel already fits, so resizeDone stays false and later
             // size changes check again.
-            if (maxHeight > howMuchIsNecessary)
+            if (maxHeight > neededHeight)
             {
                 return;
             }
 
             // Scale shrinks the panel around its centre, e.g. needed 500 and available 400 gives
             // 0.8.
-            _countDownContainer.Scale = maxHeight / howMuchIsNecessary;
+            _countDownContainer.Scale = maxHeight / neededHeight;
             // Height lost by scaling, e.g. 500 - 500*0.8 = 100; half of it sits above the shrunk
             // panel.
-            var tempTranslY = howMuchIsNecessary - (howMuchIsNecessary * (maxHeight / howMuchIsNecessary));
+            var lostHeight = neededHeight - (neededHeight * (maxHeight / neededHeight));
             // Moving up by half the lost height plus 5 closes the top gap, e.g. -(50 + 5) = -55.
-            _countDownContainer.TranslationY = -((tempTranslY / 2) + 5);
+            _countDownContainer.TranslationY = -((lostHeight / 2) + 5);
             await ScrollView.ScrollToAsync(0, 0, false);
             ShadeView.HeightRequest = TopBar.Height;
             MaxScroll = 0;
