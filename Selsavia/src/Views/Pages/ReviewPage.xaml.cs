@@ -84,11 +84,11 @@ namespace Selsavia.Views.Pages
 
         private void OnDataContextChanged(object sender, EventArgs e)
         {
-            var maxWidth = Math.Max(((ReviewViewModel)ViewModel).RecordedVideo.VideoAspectRatioHeight, ((ReviewViewModel)ViewModel).RecordedVideo.VideoAspectRatioWidth);
-            var minWidth = Math.Min(((ReviewViewModel)ViewModel).RecordedVideo.VideoAspectRatioHeight, ((ReviewViewModel)ViewModel).RecordedVideo.VideoAspectRatioWidth);
+            var longSide = Math.Max(((ReviewViewModel)ViewModel).RecordedVideo.VideoAspectRatioHeight, ((ReviewViewModel)ViewModel).RecordedVideo.VideoAspectRatioWidth);
+            var shortSide = Math.Min(((ReviewViewModel)ViewModel).RecordedVideo.VideoAspectRatioHeight, ((ReviewViewModel)ViewModel).RecordedVideo.VideoAspectRatioWidth);
             // Ratio is long side over short side, so it is always >= 1 whatever the orientation;
             // e.g. 1920x1080 gives about 1.78. A zero side would divide by zero.
-            _videoAspectRatio = (double)maxWidth / minWidth;
+            _videoAspectRatio = (double)longSide / shortSide;
 
             _videoPlayer.HeightRequest = Xamarin.Forms.Application.Current.MainPage.Width * _videoAspectRatio;
         }

@@ -58,13 +58,13 @@ namespace Selsavia.Views.Pages.Tabs.Profile
         {
             // Requires a DataContext of type EditProfileViewModel. The uniqueness check finishes
             // before the field is validated with its result.
-            var isValidInfo = await (BindingContext.DataContext as Selsavia.Core.ViewModels.Pages.EditProfileViewModel).CheckIfUserExists();
-            _username.Validate(null, isValidInfo);
+            var userExists = await (BindingContext.DataContext as Selsavia.Core.ViewModels.Pages.EditProfileViewModel).CheckIfUserExists();
+            _username.Validate(null, userExists);
         }
         private async void _email_Unfocused(object sender, FocusEventArgs e)
         {
-            var isValidInfo = await (BindingContext.DataContext as Selsavia.Core.ViewModels.Pages.EditProfileViewModel).CheckIfEmailExists();
-            _email.Validate(null, isValidInfo);
+            var emailExists = await (BindingContext.DataContext as Selsavia.Core.ViewModels.Pages.EditProfileViewModel).CheckIfEmailExists();
+            _email.Validate(null, emailExists);
         }
     }
 }
