@@ -27,7 +27,7 @@ namespace Selsavia
 
         #region Open_Link
         private AppLinkEntry _appLinkOpenApp;
-        private AppLinkEntry _appLinkOpenTab;
+        private AppLinkEntry _appLinkCommunityInvite;
         #endregion Open_Link
         private IMvxMessenger _messenger;
         public static bool StartedOffline { get; set; }
@@ -141,7 +141,7 @@ namespace Selsavia
                 IsLinkActive = true,
             };
 
-            _appLinkOpenTab = new AppLinkEntry
+            _appLinkCommunityInvite = new AppLinkEntry
             {
                 AppLinkUri = new Uri(AppLinkCommunityInviteUri),
                 Title = converter.Convert("deepLinkCommunityInvitationTitle"),
@@ -151,7 +151,7 @@ namespace Selsavia
 
             // Both links are registered on every start so they point to the current app.
             Application.Current.AppLinks.RegisterLink(_appLinkOpenApp);
-            Application.Current.AppLinks.RegisterLink(_appLinkOpenTab);
+            Application.Current.AppLinks.RegisterLink(_appLinkCommunityInvite);
         }
 
 		protected override void OnSleep()

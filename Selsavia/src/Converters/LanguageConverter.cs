@@ -33,12 +33,12 @@ namespace Selsavia.Converters
 
                 try
                 {
-                    var configurationService = Mvx.IoCProvider.Resolve<ILocalPropertiesService>();
-                    if (configurationService.IsThereLangSelected())
+                    var localPropertiesService = Mvx.IoCProvider.Resolve<ILocalPropertiesService>();
+                    if (localPropertiesService.IsThereLangSelected())
                     {
-                        cultureInfo = new CultureInfo(configurationService.GetLanguageSelected());
-                        if (configurationService.GetLanguageSelected().Contains("-"))
-                            return configurationService.GetLanguageSelected();
+                        cultureInfo = new CultureInfo(localPropertiesService.GetLanguageSelected());
+                        if (localPropertiesService.GetLanguageSelected().Contains("-"))
+                            return localPropertiesService.GetLanguageSelected();
                     }
                 }
                 catch (Exception ex)
@@ -65,12 +65,12 @@ namespace Selsavia.Converters
                 ResourceManager resourceManager = new ResourceManager("Selsavia.Resources.Resources", thisAssembly);
                 try
                 {
-                    var configurationService = Mvx.IoCProvider.Resolve<ILocalPropertiesService>();
-                    if (configurationService.IsThereLangSelected())
+                    var localPropertiesService = Mvx.IoCProvider.Resolve<ILocalPropertiesService>();
+                    if (localPropertiesService.IsThereLangSelected())
                     {
                         // Updated only when a language is selected; otherwise the previous code,
                         // or null, remains.
-                        _lastLangCodeUsed =  configurationService.GetLanguageSelected();
+                        _lastLangCodeUsed =  localPropertiesService.GetLanguageSelected();
                         culture = new CultureInfo(_lastLangCodeUsed);
                     }
                 }
@@ -108,10 +108,10 @@ namespace Selsavia.Converters
                 Assembly thisAssembly = Assembly.Load(name);
                 ResourceManager resourceManager = new ResourceManager("Selsavia.Resources.Resources", thisAssembly);
                 var culture = CultureInfo.CurrentCulture;
-                var configurationService = Mvx.IoCProvider.Resolve<ILocalPropertiesService>();
-                if (configurationService.IsThereLangSelected())
+                var localPropertiesService = Mvx.IoCProvider.Resolve<ILocalPropertiesService>();
+                if (localPropertiesService.IsThereLangSelected())
                 {
-                    _lastLangCodeUsed = configurationService.GetLanguageSelected();
+                    _lastLangCodeUsed = localPropertiesService.GetLanguageSelected();
                     culture = new CultureInfo(_lastLangCodeUsed);
                 }
                 translatedValue = resourceManager.GetString(parameter, culture);

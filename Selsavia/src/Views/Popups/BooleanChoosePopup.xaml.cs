@@ -55,11 +55,11 @@ namespace Selsavia.Views.Popups
         {
             // Slides up from its own height to 0: a 300-unit panel takes 500 ms, with a frame
             // every 24 ms.
-            var animation2 = new Animation(v =>
+            var animation = new Animation(v =>
             {
                 _bottomPopup.TranslationY = v;
             }, _bottomPopup.Height, 0, Easing.SinOut);
-            animation2.Commit(this, "ShowPopup", 24, 500, Easing.Linear, async (d, b) =>
+            animation.Commit(this, "ShowPopup", 24, 500, Easing.Linear, async (d, b) =>
             {
 
             });
@@ -67,13 +67,13 @@ namespace Selsavia.Views.Popups
 
         public void Close(object sender, EventArgs e)
         {
-            var animation2 = new Animation(v =>
+            var animation = new Animation(v =>
             {
                 _bottomPopup.TranslationY = v;
             }, 0, _bottomPopup.Height, Easing.SinIn);
             // Close reuses the "ShowPopup" handle, so it replaces a still-running open animation
             // instead of the two fighting over TranslationY.
-            animation2.Commit(this, "ShowPopup", 24, 200, Easing.Linear, async (d, b) =>
+            animation.Commit(this, "ShowPopup", 24, 200, Easing.Linear, async (d, b) =>
             {
                 // Parent is cast to Grid, so the popup must be added straight into a Grid's
                 // Children; once it is removed, Parent is null and a second Close does nothing
