@@ -264,7 +264,7 @@ namespace Selsavia.Views.Pages
             var popup = basePage._mainGrid.Children.FirstOrDefault(item => item.GetType() == typeof(BooleanChoosePopup));
             if(popup != null)
             {
-                basePage._mainGrid.RaiseChild((BooleanChoosePopup)popup);
+                basePage._mainGrid.RaiseChild(popup);
             }
         }
 
@@ -333,7 +333,7 @@ namespace Selsavia.Views.Pages
             var popup = basePage._mainGrid.Children.FirstOrDefault(item => item.GetType() == typeof(BooleanChoosePopup));
             if (popup != null)
             {
-                basePage._mainGrid.RaiseChild((BooleanChoosePopup)popup);
+                basePage._mainGrid.RaiseChild(popup);
             }
         }
 

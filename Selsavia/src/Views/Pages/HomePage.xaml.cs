@@ -202,7 +202,7 @@ namespace Selsavia.Views.Pages
                 {
                     // Assumes every child is a TabNavigationPage. Otherwise this cast yields null
                     // and the member access throws.
-                    if (((CurrentPage as TabNavigationPage).CurrentPage as VideoWallTabPage) is VideoWallTabPage)
+                    if ((CurrentPage as TabNavigationPage).CurrentPage is VideoWallTabPage)
                     {
                         var viewModel = (((CurrentPage as TabNavigationPage).CurrentPage as VideoWallTabPage).BindingContext as MvvmCross.Binding.BindingContext.MvxBindingContext).DataContext as VideoWallTabViewModel;
                         viewModel?.SetPageIsVisible();
@@ -210,7 +210,7 @@ namespace Selsavia.Views.Pages
 
                     // A separate check rather than an else, yet at most one of the two matches,
                     // since a page cannot be both types.
-                    if (((CurrentPage as TabNavigationPage).CurrentPage as HomeTabPage) is HomeTabPage)
+                    if ((CurrentPage as TabNavigationPage).CurrentPage is HomeTabPage)
                     {
                         var viewModel = (((CurrentPage as TabNavigationPage).CurrentPage as HomeTabPage).BindingContext as MvvmCross.Binding.BindingContext.MvxBindingContext).DataContext as HomeTabViewModel;
                         viewModel?.ViewAppeared();

@@ -14,7 +14,7 @@ namespace Selsavia.Views.Pages
     {
         private readonly MvxSubscriptionToken _regMessageToken;
 
-        private PasswordViewModel VM => (PasswordViewModel)((IMvxDataConsumer)BindingContext).DataContext;
+        private PasswordViewModel VM => (PasswordViewModel)BindingContext.DataContext;
 
         public PasswordPage()
         {

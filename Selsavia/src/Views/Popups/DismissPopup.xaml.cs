@@ -16,7 +16,7 @@ namespace Selsavia.Views.Popups
             // Starts the panel pushed down by two thirds of the page height so it sits off-screen
             // until Show slides it up; the bottom row is one third of the height, e.g. 900 high
             // gives a 300 panel moved 600 down.
-            _bottomPopup.TranslationY = (Application.Current.MainPage.Height * (double)2 / 3);
+            _bottomPopup.TranslationY = (Application.Current.MainPage.Height * 2 / 3);
         }
 
         public void Dismiss(object sender, EventArgs e)

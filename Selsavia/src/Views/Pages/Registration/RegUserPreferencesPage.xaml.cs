@@ -24,7 +24,7 @@ namespace Selsavia.Views.Pages.Registration
         protected override void Back(object sender, EventArgs e)
         {
             // Does nothing when the data context is not a BaseViewModel.
-            var viewModel = ((IMvxDataConsumer)BindingContext).DataContext as BaseViewModel;
+            var viewModel = BindingContext.DataContext as BaseViewModel;
             if (viewModel != null)
             {
                 viewModel.CloseCommand.Execute();
@@ -72,7 +72,7 @@ namespace Selsavia.Views.Pages.Registration
         {
             // The existence check finishes before Validate runs, and its result is passed in. Only
             // this field passes null as the first argument.
-            var userExist = await (((IMvxDataConsumer)BindingContext).DataContext as RegUserPreferencesViewModel).CheckIfUserExists();
+            var userExist = await (BindingContext.DataContext as RegUserPreferencesViewModel).CheckIfUserExists();
             _username.Validate(null, userExist);
         }
 

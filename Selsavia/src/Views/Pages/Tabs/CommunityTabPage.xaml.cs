@@ -37,7 +37,7 @@ namespace Selsavia.Views.Pages.Tabs
         private IMvxMessenger _messenger;
         private CommunityGroupViewModel _selectedGroup;
 
-        public CommunityTabViewModel CommunityTabViewModel => ((IMvxDataConsumer)BindingContext)?.DataContext as CommunityTabViewModel;
+        public CommunityTabViewModel CommunityTabViewModel => BindingContext?.DataContext as CommunityTabViewModel;
 
         public CommunityTabPage()
         {

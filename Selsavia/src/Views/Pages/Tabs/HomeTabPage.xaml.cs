@@ -21,7 +21,7 @@ namespace Selsavia.Views.Pages.Tabs
         MvxSubscriptionToken _regMessageToken;
         bool resizeDone;
 
-        HomeTabViewModel Vm => ((IMvxDataConsumer)BindingContext).DataContext as HomeTabViewModel;
+        HomeTabViewModel Vm => BindingContext.DataContext as HomeTabViewModel;
 
         public HomeTabPage()
         {
@@ -100,7 +100,7 @@ namespace Selsavia.Views.Pages.Tabs
 
         void OnDataContextChanged(object sender, EventArgs e)
         {
-            if (((IMvxDataConsumer)BindingContext).DataContext != null)
+            if (BindingContext.DataContext != null)
             {
                 _webView.SetHTML(Vm.Verses);
                 ((INotifyPropertyChanged)DataContext).PropertyChanged += OnVmPropertyChanged;

@@ -20,7 +20,7 @@ namespace Selsavia.Views.Pages.Tabs.Profile
         /// </summary>
         protected override void Back(object sender, EventArgs e)
         {
-            (((IMvxDataConsumer)BindingContext).DataContext as Core.ViewModels.Pages.DownloadViewModel)?.CloseCommand.Execute();
+            (BindingContext.DataContext as Core.ViewModels.Pages.DownloadViewModel)?.CloseCommand.Execute();
         }
     }
 }
