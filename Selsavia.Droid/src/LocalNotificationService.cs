@@ -15,7 +15,7 @@ namespace Selsavia.Droid
         /// Request code for the alarm PendingIntent. Scheduling and cancelling must both use this
         /// value, with the same action, or Cancel won't match the scheduled alarm.
         /// </summary>
-        internal const string _randomNumber = "1012020";
+        internal const string _alarmRequestCode = "1012020";
 
         public LocalNotificationService()
         {
@@ -42,7 +42,7 @@ namespace Selsavia.Droid
             var alarmIntent = CreateIntent(id);
             // The request code and the action from CreateIntent identify this PendingIntent. The
             // id only changes the action.
-            var pendingIntent = PendingIntent.GetBroadcast(Android.App.Application.Context, Convert.ToInt32(_randomNumber), alarmIntent, PendingIntentFlags.Immutable);
+            var pendingIntent = PendingIntent.GetBroadcast(Android.App.Application.Context, Convert.ToInt32(_alarmRequestCode), alarmIntent, PendingIntentFlags.Immutable);
 
             // Use the Alarm service.
             var alarmManager = GetAlarmManager();
@@ -59,7 +59,7 @@ namespace Selsavia.Droid
         public static void Cancel(int id)
         {
             var alarmIntent = CreateIntent(id);
-            var pendingIntent = PendingIntent.GetBroadcast(Android.App.Application.Context, Convert.ToInt32(_randomNumber), alarmIntent, PendingIntentFlags.Immutable);
+            var pendingIntent = PendingIntent.GetBroadcast(Android.App.Application.Context, Convert.ToInt32(_alarmRequestCode), alarmIntent, PendingIntentFlags.Immutable);
 
             var alarmManager = GetAlarmManager();
             alarmManager.Cancel(pendingIntent);

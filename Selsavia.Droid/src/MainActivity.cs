@@ -152,7 +152,7 @@ namespace Selsavia.Droid
         /// </summary>
         private void CreateNotificationChannel()
         {
-            if ((int)Build.VERSION.SdkInt < 26) // 26 is Oreo,
+            if (Build.VERSION.SdkInt < BuildVersionCodes.O)
             {
                 return;
             }

@@ -78,7 +78,7 @@ namespace Selsavia.Droid
         private void CreateNotificationChannel(Context context)
         {
             // Notification channels exist only from API 26. Older versions ignore CHANNEL_ID.
-            if (((int)Build.VERSION.SdkInt) < 26) return;
+            if (Build.VERSION.SdkInt < BuildVersionCodes.O) return;
 
             var id = CHANNEL_ID;
             var name = "daily_reminder";
