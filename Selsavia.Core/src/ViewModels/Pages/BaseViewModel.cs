@@ -20,9 +20,6 @@ namespace Selsavia.Core.ViewModels.Pages
     {
         protected INavigationController _navigationController;
         protected ICloudService _cloudService;
-        // Short names the page view models use for the cloud service and the navigation controller.
-        protected ICloudService qd => _cloudService;
-        protected INavigationController qc => _navigationController;
         public IMvxCommand CloseCommand { get; private set; }
         private string _mainTitle;
         private string _secondaryTitle;

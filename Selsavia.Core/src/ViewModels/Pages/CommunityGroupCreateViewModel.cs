@@ -311,10 +311,10 @@ namespace Selsavia.Core.ViewModels.Pages
                         GroupMembers = new System.Collections.Generic.List<CommunityGroupMember> {
                             new CommunityGroupMember
                             {
-                                UserId = qd.LoggedUser.Id,
+                                UserId = _cloudService.LoggedUser.Id,
                                 IsAdmin = true,
                                 IsOwner = true,
-                                UserName = qd.LoggedUser.Username
+                                UserName = _cloudService.LoggedUser.Username
                             }
                         }
 					};

@@ -30,7 +30,7 @@ namespace Selsavia.Core.ViewModels.Pages
         /// <summary>
         /// True only when the logged-in user appears in the member list with the admin flag.
         /// </summary>
-        public bool IsAdmin => CommunityGroupVM.CommunityGroup.GroupMembers.Any(m => m.IsAdmin && m.UserId == qd.LoggedUser.Id);
+        public bool IsAdmin => CommunityGroupVM.CommunityGroup.GroupMembers.Any(m => m.IsAdmin && m.UserId == _cloudService.LoggedUser.Id);
 
         public override string AnalyticsScreenName => "CommunityGroupVideoWall";
 
@@ -102,7 +102,7 @@ namespace Selsavia.Core.ViewModels.Pages
             CommunityGroup comGroup = await _communityGroupRepo.GetCommunityGroupById(currentGroupId);
             // Assigns the field directly, so no property-changed notice is raised for
             // CommunityGroupVM.
-            _communityGroupVM = new CommunityGroupViewModel(comGroup, qd, _languageConverter);
+            _communityGroupVM = new CommunityGroupViewModel(comGroup, _cloudService, _languageConverter);
         }
     }
 }

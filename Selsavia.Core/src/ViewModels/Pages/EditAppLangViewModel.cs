@@ -76,9 +76,9 @@ namespace Selsavia.Core.ViewModels.Pages
             AppLanguages = AppLanguagesList();
             // Initial selection order: the logged user's code, then the locally stored code, then
             // "en". It is null when the code has no entry in the list.
-            if (qd.LoggedUser != null)
+            if (_cloudService.LoggedUser != null)
             {
-                SelectedAppLanguage = AppLanguages.Where(l => l.Code == qd.LoggedUser.AppLanguageCode).FirstOrDefault();
+                SelectedAppLanguage = AppLanguages.Where(l => l.Code == _cloudService.LoggedUser.AppLanguageCode).FirstOrDefault();
             }
             else if (_localPropService.IsThereLangSelected())
             {
@@ -164,10 +164,10 @@ namespace Selsavia.Core.ViewModels.Pages
                 // Saved locally before the server update. If the update throws, the local choice
                 // is kept but the restart below is skipped.
                 await _localPropService.SetLanguageSelected(SelectedAppLanguage.Code);
-                if (qd.LoggedUser != null)
+                if (_cloudService.LoggedUser != null)
                 {
-                    qd.LoggedUser.AppLanguageCode = SelectedAppLanguage.Code;
-                    await qd.GetTable<User>().UpdateItemAsync(qd.LoggedUser);
+                    _cloudService.LoggedUser.AppLanguageCode = SelectedAppLanguage.Code;
+                    await _cloudService.GetTable<User>().UpdateItemAsync(_cloudService.LoggedUser);
                 }
 
                 // Both checks run independently, so each existing start instance is reset.

@@ -135,10 +135,10 @@ namespace Selsavia.Core.ViewModels.Pages
                 }
                 this.Bibles = bibleViewModels;
 
-                if (qd.LoggedUser != null)
+                if (_cloudService.LoggedUser != null)
                 {
                     //Get bible name
-                    Bible.Bible bible = this.FullBibleLibrary.Where(b => b.Id == qd.LoggedUser.BibleId).FirstOrDefault();
+                    Bible.Bible bible = this.FullBibleLibrary.Where(b => b.Id == _cloudService.LoggedUser.BibleId).FirstOrDefault();
 
                     if (bible != null)
                     {
@@ -313,10 +313,10 @@ namespace Selsavia.Core.ViewModels.Pages
                 // throws, the local value stays changed and the error text is shown.
                 await this._localPropService.SetBibleSelected(this.SelectedBible.Code);
 
-                if (qd.LoggedUser != null)
+                if (_cloudService.LoggedUser != null)
                 {
-                    qd.LoggedUser.BibleId = this.SelectedBible.Code;
-                    await qd.GetTable<User>().UpdateItemAsync(qd.LoggedUser);
+                    _cloudService.LoggedUser.BibleId = this.SelectedBible.Code;
+                    await _cloudService.GetTable<User>().UpdateItemAsync(_cloudService.LoggedUser);
                 }
 
                 // Reloads the home tab so that it picks up the newly selected bible.
@@ -338,7 +338,7 @@ namespace Selsavia.Core.ViewModels.Pages
 
         public void ResetPassword()
         {
-            qc.ChangePassword();
+            _navigationController.ChangePassword();
         }
     }
 }

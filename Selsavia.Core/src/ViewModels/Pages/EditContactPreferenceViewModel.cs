@@ -46,7 +46,7 @@ namespace Selsavia.Core.ViewModels.Pages
 
             // Requires a logged-in user when the screen is constructed, because LoggedUser is read
             // here without a null check.
-            this.IsContactEnabled = qd.LoggedUser.IsContactEnabled;
+            this.IsContactEnabled = _cloudService.LoggedUser.IsContactEnabled;
 
             this.SaveChangesCommand = new MvxCommand(SaveChanges);
         }
@@ -66,8 +66,8 @@ namespace Selsavia.Core.ViewModels.Pages
 
                 // The user object is changed before the update. If the update fails, the in-memory
                 // user keeps the new value even though the error is shown.
-                qd.LoggedUser.IsContactEnabled = this.IsContactEnabled;
-                await qd.GetTable<Models.User>().UpdateItemAsync(qd.LoggedUser);
+                _cloudService.LoggedUser.IsContactEnabled = this.IsContactEnabled;
+                await _cloudService.GetTable<Models.User>().UpdateItemAsync(_cloudService.LoggedUser);
 
                 Close();
             }

@@ -73,7 +73,7 @@ namespace Selsavia.Core.ViewModels.Pages
             // First() throws if the stored time is not on a quarter hour, because only 00, 15, 30
             // and 45 minute slots exist. The hour and minute are read in UTC, matching how
             // SaveChanges builds the stored value.
-            SelectedHour = Hours.Where(h => h.Hour.Hours == qd.LoggedUser.DailyNotificationTime.UtcDateTime.Hour && h.Hour.Minutes == qd.LoggedUser.DailyNotificationTime.UtcDateTime.Minute).First();
+            SelectedHour = Hours.Where(h => h.Hour.Hours == _cloudService.LoggedUser.DailyNotificationTime.UtcDateTime.Hour && h.Hour.Minutes == _cloudService.LoggedUser.DailyNotificationTime.UtcDateTime.Minute).First();
             IsDailyNotificationEnabled = cloudService.LoggedUser.IsDailyNotificationEnabled;
             HourSelectedCommand = new MvxCommand<IDropDownItemViewModel>(OnHourSelected);
             SaveChangesCommand = new MvxCommand(SaveChanges);
@@ -142,11 +142,11 @@ namespace Selsavia.Core.ViewModels.Pages
                     // day matters. Choosing 07:30 gives 0001-01-01 07:30.
                     _notificationManager.SetDailyReminder(new DateTimeOffset(DateTime.MinValue.Add(SelectedHour.Hour), TimeSpan.Zero));
                 }
-                qd.LoggedUser.IsDailyNotificationEnabled = IsDailyNotificationEnabled;
+                _cloudService.LoggedUser.IsDailyNotificationEnabled = IsDailyNotificationEnabled;
                 // The time is saved even when reminders are disabled, so the choice is kept for
                 // the next time they are enabled.
-                qd.LoggedUser.DailyNotificationTime = new DateTimeOffset(DateTime.MinValue.Add(SelectedHour.Hour), TimeSpan.Zero);
-                await qd.GetTable<Models.User>().UpdateItemAsync(qd.LoggedUser);
+                _cloudService.LoggedUser.DailyNotificationTime = new DateTimeOffset(DateTime.MinValue.Add(SelectedHour.Hour), TimeSpan.Zero);
+                await _cloudService.GetTable<Models.User>().UpdateItemAsync(_cloudService.LoggedUser);
                 Close();
             }
             catch (Exception ex)

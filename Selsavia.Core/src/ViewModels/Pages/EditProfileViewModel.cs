@@ -85,7 +85,7 @@ namespace Selsavia.Core.ViewModels.Pages
         /// <summary>
         /// True only when the user has a non-empty B2C id.
         /// </summary>
-        public bool IsUserLoggedInWithB2C => !string.IsNullOrEmpty(qd.LoggedUser.B2CId);
+        public bool IsUserLoggedInWithB2C => !string.IsNullOrEmpty(_cloudService.LoggedUser.B2CId);
 
         bool _thereIsAnError = false;
         public bool ThereIsAnError
@@ -108,10 +108,10 @@ namespace Selsavia.Core.ViewModels.Pages
         public EditProfileViewModel(ILanguageConverter languageConverter, ICloudService cloudService, INavigationController nav, IMvxLogProvider logProvider, IMvxNavigationService navigationService) : base(cloudService, nav, logProvider, navigationService)
         {
             _languageConverter = languageConverter;
-            FirstName = qd.LoggedUser.FirstName;
-            Surname = qd.LoggedUser.Surname;
-            Username = qd.LoggedUser.Username;
-            Email = qd.LoggedUser.Email;
+            FirstName = _cloudService.LoggedUser.FirstName;
+            Surname = _cloudService.LoggedUser.Surname;
+            Username = _cloudService.LoggedUser.Username;
+            Email = _cloudService.LoggedUser.Email;
             ResetPassCommand = new MvxCommand(ResetPassword);
             SaveChangesCommand = new MvxCommand(SaveChanges);
         }
@@ -122,7 +122,7 @@ namespace Selsavia.Core.ViewModels.Pages
         /// </summary>
         public async Task<bool> CheckIfUserExists()
         {
-            var usersWithNameList = (from x in await qd.GetTable<User>().ReadItemsAsyncWhere(u => u.Username == Username) where (x.Id != qd.LoggedUser.Id) select x).ToList();
+            var usersWithNameList = (from x in await _cloudService.GetTable<User>().ReadItemsAsyncWhere(u => u.Username == Username) where (x.Id != _cloudService.LoggedUser.Id) select x).ToList();
             return usersWithNameList.Count > 0;
         }
 
@@ -132,7 +132,7 @@ namespace Selsavia.Core.ViewModels.Pages
         /// </summary>
         public async Task<bool> CheckIfEmailExists()
         {
-            var usersWithEmailList = (from x in await qd.GetTable<User>().ReadItemsAsyncWhere(u => u.Email == Email) where (x.Id != qd.LoggedUser.Id) select x).ToList();
+            var usersWithEmailList = (from x in await _cloudService.GetTable<User>().ReadItemsAsyncWhere(u => u.Email == Email) where (x.Id != _cloudService.LoggedUser.Id) select x).ToList();
             return usersWithEmailList.Count > 0;
         }
 
@@ -227,11 +227,11 @@ namespace Selsavia.Core.ViewModels.Pages
                 // screen stays open with its validity flags set.
                 if (IsUsernameValid && IsFirstNameValid && IsSurnameValid && IsEmailValid)
                 {
-                    qd.LoggedUser.FirstName = FirstName;
-                    qd.LoggedUser.Surname = Surname;
-                    qd.LoggedUser.Username = Username;
-                    qd.LoggedUser.Email = Email;
-                    await qd.GetTable<Models.User>().UpdateItemAsync(qd.LoggedUser);
+                    _cloudService.LoggedUser.FirstName = FirstName;
+                    _cloudService.LoggedUser.Surname = Surname;
+                    _cloudService.LoggedUser.Username = Username;
+                    _cloudService.LoggedUser.Email = Email;
+                    await _cloudService.GetTable<Models.User>().UpdateItemAsync(_cloudService.LoggedUser);
                     Close();
                 }
             }
@@ -248,7 +248,7 @@ namespace Selsavia.Core.ViewModels.Pages
 
         public void ResetPassword()
         {
-            qc.ChangePassword();
+            _navigationController.ChangePassword();
         }
     }
 }

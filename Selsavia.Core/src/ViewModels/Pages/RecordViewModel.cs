@@ -10,7 +10,6 @@ using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using Xamarin.Essentials;
 using Timer = System.Timers.Timer;
-using qd = Selsavia.Core.Models;
 
 namespace Selsavia.Core.ViewModels.Pages
 {

@@ -69,7 +69,7 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
 		public void CloseFromView() { this.Close(); }
 		protected override void Close()
 		{
-			qc.Close(this);
+			_navigationController.Close(this);
 		}
 		private List<LanguageViewModel> _bigAppLanguages = null;
 
@@ -162,7 +162,7 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
 			// Bible language itself is not passed on.
 			if (this.SelectedCountry != null && this.SelectedAppLanguage != null && this.SelectedBible != null)
 			{
-				qc.GoToUserProfileCreation(this.SelectedCountry.Code, this.SelectedAppLanguage.Code, this.SelectedBible.Code, _socialUser);
+				_navigationController.GoToUserProfileCreation(this.SelectedCountry.Code, this.SelectedAppLanguage.Code, this.SelectedBible.Code, _socialUser);
 			}
 		}
 		private void SetSelectedCountry(IDropDownItemViewModel item)

@@ -92,7 +92,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
             if (_isLoggingIn && IsUserLoggedIn)
             {
                 _isLoggingIn = false;
-                qc.ShowRecord();
+                _navigationController.ShowRecord();
             }
             _unUploadedVideos = _recordedVideoRepo.GetUnUploadedVideos();
 
@@ -117,7 +117,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
         {
             if (IsUserLoggedIn)
             {
-                qc.ShowRecord();
+                _navigationController.ShowRecord();
             }
             else
             {
@@ -141,13 +141,13 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
         public void Signup()
         {
             _isLoggingIn = true;
-            qc.ShowSignup();
+            _navigationController.ShowSignup();
         }
 
         private void Login()
         {
             _isLoggingIn = true;
-            qc.ShowLogin();
+            _navigationController.ShowLogin();
         }
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
         {
             if (_unUploadedVideos.Any())
             {
-                qc.ShowReview(_unUploadedVideos.FirstOrDefault());
+                _navigationController.ShowReview(_unUploadedVideos.FirstOrDefault());
             }
         }
 
@@ -543,7 +543,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
         private void OnOpenBibleOnWeb()
         {
             this.LogEvent("HomeTabPassage_ReadFullChapterClicked");
-            qc.GoToBibleOnWeb(_youVersionLink);
+            _navigationController.GoToBibleOnWeb(_youVersionLink);
         }
 
         public MvxCommand<Bible.Bible> AlternateSelectedCommand { get; set; }

@@ -47,7 +47,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
                 if(!string.IsNullOrEmpty(_selectedLanguage))
                 {
                     _localPropertiesService.SetLanguageSelected(_selectedLanguage);
-                    qc.ResetStart();
+                    _navigationController.ResetStart();
                 }
             }
         }
@@ -111,7 +111,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
                     // restarted views lay text out in the new Bible's direction.
                     _localPropertiesService.SetFlowDirection(BibleSelected.Language.ScriptDirection);
                     _localPropertiesService.SetBibleSelected(BibleSelected.Id);
-                    qc.ResetStart();
+                    _navigationController.ResetStart();
                 }
             }
         }
@@ -120,13 +120,13 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
         {
             get
             {
-                if (qd.LoggedUser == null)
+                if (_cloudService.LoggedUser == null)
                 {
                     return _langConverter.Convert("lblGuest");
                 }
                 else
                 {
-                    return qd.LoggedUser.FirstName + " " + qd.LoggedUser.Surname;
+                    return _cloudService.LoggedUser.FirstName + " " + _cloudService.LoggedUser.Surname;
                 }
             }
         }
@@ -137,13 +137,13 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
             {
                 // An empty first name also gives "?", because indexing [0] on an empty string
                 // would throw.
-                if (qd.LoggedUser == null || string.IsNullOrEmpty(qd.LoggedUser.FirstName))
+                if (_cloudService.LoggedUser == null || string.IsNullOrEmpty(_cloudService.LoggedUser.FirstName))
                 {
                     return "?";
                 }
                 else
                 {
-                    return qd.LoggedUser.FirstName[0].ToString();
+                    return _cloudService.LoggedUser.FirstName[0].ToString();
                 }
             }
         }
@@ -244,42 +244,42 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
 		
 		public void ChangeNotifications()
 		{
-			qc.GoToChangeNotifications();
+			_navigationController.GoToChangeNotifications();
 		}
 
 		public void EditProfile()
 		{
-			qc.GoToEditProfile();
+			_navigationController.GoToEditProfile();
 		}
 
 		public void EditAppLang()
 		{
-			qc.GoToEditAppLanguage();
+			_navigationController.GoToEditAppLanguage();
 		}
 
 		public void EditBibleVersion()
 		{
-            qc.GoToEditBibleVersion();
+            _navigationController.GoToEditBibleVersion();
 		}
 
 		public void EditContactPref()
 		{
-            qc.GoToEditContactPreference();
+            _navigationController.GoToEditContactPreference();
 		}
 
 		public void GoToWebsite()
 		{
-			qc.GoToWebsite();
+			_navigationController.GoToWebsite();
 		}
 
 		public void Signup()
 		{
-			qc.ShowSignup();
+			_navigationController.ShowSignup();
 		}
 
 		void Login()
 		{
-			qc.ShowLogin();
+			_navigationController.ShowLogin();
 		}
 
 		/// <summary>
@@ -288,7 +288,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
 		/// </summary>
 		async void Logout()
 		{
-			await qd.Logout();
+			await _cloudService.Logout();
             _messenger.Publish(new CommunityGroupRefreshListMessage(this));
             InvokeOnMainThread(() => RaiseAllPropertiesChanged());
 		}
@@ -297,7 +297,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
 		{
 			try
 			{
-				var result = await qd.CallDummyAuth();
+				var result = await _cloudService.CallDummyAuth();
 				if(result == true)
 				{
 					TestResult = "Authorized";
@@ -317,7 +317,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
 		{
 			try
 			{
-				await qd.DeleteAccount();
+				await _cloudService.DeleteAccount();
 				RaiseAllPropertiesChanged();
 			}
 			catch(Exception ex)

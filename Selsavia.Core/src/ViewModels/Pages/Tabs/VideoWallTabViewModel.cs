@@ -79,7 +79,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
         {
             if(IsUserLoggedIn)
             {
-                qc.ShowRecord();
+                _navigationController.ShowRecord();
             }
             else
             {
@@ -98,12 +98,12 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
 
         public void Signup()
 		{
-			qc.ShowSignup();
+			_navigationController.ShowSignup();
 		}
 
 		void Login()
 		{
-			qc.ShowLogin();
+			_navigationController.ShowLogin();
 		}
 
         void OnUserLoggedInEvent(UserLoggedInEventMessage obj)
@@ -133,7 +133,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
             }
             else
             {
-                if (qd.LoggedUser == null)
+                if (_cloudService.LoggedUser == null)
                 {
                     videoPreviews = await _videoRepo.GuestVideosByVerseId(_passageRefToday, ShowGifs);
                 }
