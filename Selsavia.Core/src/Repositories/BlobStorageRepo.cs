@@ -60,7 +60,7 @@ namespace Selsavia.Core.Repositories
         /// </summary>
         public async Task UploadVideoAsync(Stream videoStream, RecordedVideo videoDetails)
         {
-            bool didhaveSucced = false;
+            bool succeeded = false;
 
             _messenger.Publish(new VideoUploadStartedMessage(this, videoDetails));
 
@@ -88,16 +88,16 @@ namespace Selsavia.Core.Repositories
                 // never receives details for a video whose file is not yet in storage.
                 string logicAppResponse = await UploadVideoMeta(videoDetails);
 
-                didhaveSucced = true;
+                succeeded = true;
 
 
             }
             catch (Exception ex)
             {
-                didhaveSucced = false;
+                succeeded = false;
             }
 
-            _messenger.Publish(new VideoUploadedMessage(this, videoDetails, didhaveSucced));
+            _messenger.Publish(new VideoUploadedMessage(this, videoDetails, succeeded));
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace Selsavia.Core.ViewModels
 
         private BaseVideoWallViewModel _viewModel;
         private ILikeRepository _likeRepo;
-        private ISimpleAudioPlayer _pray;
+        private ISimpleAudioPlayer _audioPlayer;
         private string _gifUrl;
         private bool _autoPlay;
         private bool _isLoadingVideo;
@@ -461,7 +461,7 @@ namespace Selsavia.Core.ViewModels
         /// </summary>
         private async Task InitAudio()
         {
-            if(_pray == null)
+            if(_audioPlayer == null)
             {
                 // The timer is restarted only if idle, so the logged AudioPlay time covers from
                 // the first attempt to a successful load.
@@ -471,19 +471,19 @@ namespace Selsavia.Core.ViewModels
                     _watchAudio.Start();
                 }
 
-                _pray = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
-                _pray.Loop = true;
+                _audioPlayer = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
+                _audioPlayer.Loop = true;
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(AudioUrl);
                 try
                 {
                     using (HttpWebResponse response = (HttpWebResponse)await request.GetResponseAsync())
                     {
-                        // _pray can be set to null by StopAudio while the response is awaited; in
+                        // _audioPlayer can be set to null by StopAudio while the response is awaited; in
                         // that case the stream is not loaded.
-                        if (_pray != null)
+                        if (_audioPlayer != null)
                         {
-                            _audioLoaded = _pray.Load(response.GetResponseStream());
+                            _audioLoaded = _audioPlayer.Load(response.GetResponseStream());
                             _watchAudio.Stop();
                             Analytics.TrackEvent("AudioPlay", AnalyticTimeConverter.AudioPlayConvertIntoEventDictionary(_watchAudio.ElapsedMilliseconds));
                         }
@@ -502,7 +502,7 @@ namespace Selsavia.Core.ViewModels
         /// On playback end the URL is released from Played and PlayAudio is called again, which
         /// restarts playback if the tile still qualifies.
         /// </summary>
-        private void Pray_PlaybackEnded(object sender, EventArgs e)
+        private void AudioPlayer_PlaybackEnded(object sender, EventArgs e)
         {
             try
             {
@@ -526,7 +526,7 @@ namespace Selsavia.Core.ViewModels
             if (!_pageVisible || !_gifLoaded || Played.Contains(AudioUrl) || !_soundOn)
                 return;
 
-            if (_pray != null && _pray.IsPlaying)
+            if (_audioPlayer != null && _audioPlayer.IsPlaying)
                 return;
 
             // Loading runs off the calling thread; exceptions inside are swallowed, so a failed
@@ -542,7 +542,7 @@ namespace Selsavia.Core.ViewModels
                         return;
                     }
 
-                    if (_pray != null)
+                    if (_audioPlayer != null)
                     {
                         // Checked again after the awaited load, because the page, gif or sound
                         // state may have changed while the audio was downloading.
@@ -551,7 +551,7 @@ namespace Selsavia.Core.ViewModels
 
                         // Added before Play so that a concurrent call sees the URL as taken.
                         Played.Add(AudioUrl);
-                        _pray.Play(_viewModel);
+                        _audioPlayer.Play(_viewModel);
                     }
                 }
                 catch (Exception)
@@ -562,9 +562,9 @@ namespace Selsavia.Core.ViewModels
 
         public void PauseAudio()
         {
-            if (_pray != null)
+            if (_audioPlayer != null)
             {
-                _pray.Pause();
+                _audioPlayer.Pause();
                 if (Played.Contains(AudioUrl))
                     Played.Remove(AudioUrl);
             }
@@ -578,11 +578,11 @@ namespace Selsavia.Core.ViewModels
         {
             _audioLoaded = false;
 
-            if (_pray != null)
+            if (_audioPlayer != null)
             {
-                _pray?.Stop();
-                _pray?.Dispose();
-                _pray = null;
+                _audioPlayer?.Stop();
+                _audioPlayer?.Dispose();
+                _audioPlayer = null;
             }
 
             if (Played != null && Played.Contains(AudioUrl))

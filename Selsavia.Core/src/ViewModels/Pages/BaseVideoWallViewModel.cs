@@ -626,23 +626,23 @@ namespace Selsavia.Core.ViewModels.Pages
                     {
                         if (remoteVideoPreviews.Any())
                         {
-                            MvxObservableCollection<VideoPreview> todayPreviews = new MvxObservableCollection<VideoPreview>();
+                            MvxObservableCollection<VideoPreview> yesterdayPreviews = new MvxObservableCollection<VideoPreview>();
                             for (int i = 0; i < remoteVideoPreviews.Count; i++)
                             {
                                 remoteVideoPreviews[i].SoundOn = SoundOn;
-                                todayPreviews.Add(remoteVideoPreviews[i]);
+                                yesterdayPreviews.Add(remoteVideoPreviews[i]);
                             }
                             PreviewsGroupsVM.PreviewsGroups.Add(new VideoPreviewGroup(name: _languageConverter.Convert("lblVideoWallHeaderYesterday"),
-                                                                                           videoList: todayPreviews, true));
+                                                                                           videoList: yesterdayPreviews, true));
 
                             // Placeholder previews with no model are removed from today once
                             // yesterday exists. Indexes are looked up again before each removal
                             // because the group shrinks as items are removed.
-                            var groupsStuff = PreviewsGroupsVM.PreviewsGroups[0].Where(vp => vp.Model == null).ToList();
-                            if (groupsStuff != null && groupsStuff.Any())
+                            var placeholderPreviews = PreviewsGroupsVM.PreviewsGroups[0].Where(vp => vp.Model == null).ToList();
+                            if (placeholderPreviews != null && placeholderPreviews.Any())
                             {
                                 await Task.Delay(100);
-                                foreach (VideoPreview p in groupsStuff)
+                                foreach (VideoPreview p in placeholderPreviews)
                                 {
                                     int index = PreviewsGroupsVM.PreviewsGroups[0].IndexOf(p);
                                     if (index > -1) { PreviewsGroupsVM.PreviewsGroups[0].RemoveAt(index); }
