@@ -244,26 +244,26 @@ namespace Selsavia.Core.ViewModels
         {
             var languages = FullBibleLibrary.Select(b => b.Language).OrderBy(l => l.NameLocal).ToList();
 
-            var langOrdered = new List<Language>();
+            var distinctLangs = new List<Language>();
 
-            var distinctLang = languages.Select(l => l.NameLocal.ToLowerInvariant());
-            foreach (var lang in distinctLang)
+            var lowerCaseNames = languages.Select(l => l.NameLocal.ToLowerInvariant());
+            foreach (var lang in lowerCaseNames)
             {
                 // Counted against the output list so that repeated names are added only once.
-                var matchCount = langOrdered.Where(l => l.NameLocal.ToLowerInvariant() == lang).Count();
+                var matchCount = distinctLangs.Where(l => l.NameLocal.ToLowerInvariant() == lang).Count();
                 if (matchCount == 0)
                 {
-                    langOrdered.Add(languages.Where(l => l.NameLocal.ToLowerInvariant() == lang).First());
+                    distinctLangs.Add(languages.Where(l => l.NameLocal.ToLowerInvariant() == lang).First());
                 }
             }
 
-            var tmp = new List<LanguageViewModel>();
-            foreach (var lang in langOrdered)
+            var languageViewModels = new List<LanguageViewModel>();
+            foreach (var lang in distinctLangs)
             {
-                tmp.Add(new LanguageViewModel(lang.NameLocal, lang.Id));
+                languageViewModels.Add(new LanguageViewModel(lang.NameLocal, lang.Id));
             }
 
-            return tmp;
+            return languageViewModels;
         }
     }
 }

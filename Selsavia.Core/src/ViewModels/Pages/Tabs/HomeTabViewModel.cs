@@ -496,7 +496,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
             IsLoading = false;
         }
 
-        bool CanSelectAlternateVersion(Bible.Bible selectedBibleName = null)
+        bool CanSelectAlternateVersion(Bible.Bible selectedBible = null)
         {
             return true;
         }
@@ -505,12 +505,12 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
         /// The script direction is stored before the Bible id so that the reload renders with the
         /// new direction. A null selection is ignored.
         /// </summary>
-        void OnSelectAlternateVersion(Bible.Bible selectedBibleName = null)
+        void OnSelectAlternateVersion(Bible.Bible selectedBible = null)
         {
-            if (selectedBibleName != null)
+            if (selectedBible != null)
             {
-                _localPropertiesService.SetFlowDirection(selectedBibleName.Language.ScriptDirection);
-                _localPropertiesService.SetBibleSelected(selectedBibleName.Id);
+                _localPropertiesService.SetFlowDirection(selectedBible.Language.ScriptDirection);
+                _localPropertiesService.SetBibleSelected(selectedBible.Id);
                 Init();
             }
         }
