@@ -380,9 +380,7 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
             _messenger.Publish(new LoadingPopupMessage(this) { ShowIt = true });
             try
             {
-                User response = await _cloudService.SignUpWithGoogle();
-
-                var user = response;
+                User user = await _cloudService.SignUpWithGoogle();
 
                 await _cloudService.LoginAsync();
 
@@ -442,9 +440,7 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
 
             try
             {
-                var response = await _cloudService.SignUpWithFacebook();
-
-                var user = response;
+                var user = await _cloudService.SignUpWithFacebook();
 
                 if (user != null)
                 {
@@ -645,14 +641,14 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
                                 var table = _cloudService.GetTable<User>();
                           	// FirstOrDefault is called on each use and is not null-checked. An
                           	// empty result throws, and the catch below swallows it.
-                          	var user = await table.ReadItemsAsyncWhere(u => u.Username == _username);
+                          	var users = await table.ReadItemsAsyncWhere(u => u.Username == _username);
 
-                                user.FirstOrDefault().DailyNotificationTime = new DateTimeOffset(DateTime.MinValue.Add(SelectedHour.Hour), TimeSpan.Zero);
-                                user.FirstOrDefault().IsDailyNotificationEnabled = IsDailyNotificationEnabled;
-                                user.FirstOrDefault().IsContactEnabled = IsContactEnabled;
-                                await table.UpdateItemAsync(user.FirstOrDefault());
+                                users.FirstOrDefault().DailyNotificationTime = new DateTimeOffset(DateTime.MinValue.Add(SelectedHour.Hour), TimeSpan.Zero);
+                                users.FirstOrDefault().IsDailyNotificationEnabled = IsDailyNotificationEnabled;
+                                users.FirstOrDefault().IsContactEnabled = IsContactEnabled;
+                                await table.UpdateItemAsync(users.FirstOrDefault());
                               	
-                                _socialUser = user.FirstOrDefault();
+                                _socialUser = users.FirstOrDefault();
                                 
                                 return true;
                             default:
@@ -739,26 +735,26 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
 
             for (int i = 0; i < 24; i++)
             {
-                var h = new TimeSpan(i, 0, 0);
-                var hq = new TimeSpan(i, 15, 0);
-                var g = new TimeSpan(i, 30, 0);
-                var gq = new TimeSpan(i, 45, 0);
+                var hour = new TimeSpan(i, 0, 0);
+                var quarter = new TimeSpan(i, 15, 0);
+                var half = new TimeSpan(i, 30, 0);
+                var threeQuarter = new TimeSpan(i, 45, 0);
 
                 // Hours below 10 get a leading zero so that labels are always five characters, for
                 // example "07:45".
                 if (i < 10)
                 {
-                    hours.Add(new HourViewModel("0" + i.ToString() + ":" + "00", i.ToString(), h));
-                    hours.Add(new HourViewModel("0" + i.ToString() + ":" + "15", i.ToString() + "q", hq));
-                    hours.Add(new HourViewModel("0" + i.ToString() + ":" + "30", i.ToString() + "h", g));
-                    hours.Add(new HourViewModel("0" + i.ToString() + ":" + "45", i.ToString() + "2q", gq));
+                    hours.Add(new HourViewModel("0" + i.ToString() + ":" + "00", i.ToString(), hour));
+                    hours.Add(new HourViewModel("0" + i.ToString() + ":" + "15", i.ToString() + "q", quarter));
+                    hours.Add(new HourViewModel("0" + i.ToString() + ":" + "30", i.ToString() + "h", half));
+                    hours.Add(new HourViewModel("0" + i.ToString() + ":" + "45", i.ToString() + "2q", threeQuarter));
                 }
                 else
                 {
-                    hours.Add(new HourViewModel(i.ToString() + ":" + "00", i.ToString(), h));
-                    hours.Add(new HourViewModel(i.ToString() + ":" + "15", i.ToString() + "q", hq));
-                    hours.Add(new HourViewModel(i.ToString() + ":" + "30", i.ToString() + "h", g));
-                    hours.Add(new HourViewModel(i.ToString() + ":" + "45", i.ToString() + "2q", gq));
+                    hours.Add(new HourViewModel(i.ToString() + ":" + "00", i.ToString(), hour));
+                    hours.Add(new HourViewModel(i.ToString() + ":" + "15", i.ToString() + "q", quarter));
+                    hours.Add(new HourViewModel(i.ToString() + ":" + "30", i.ToString() + "h", half));
+                    hours.Add(new HourViewModel(i.ToString() + ":" + "45", i.ToString() + "2q", threeQuarter));
                 }
             }
 
