@@ -318,16 +318,16 @@ namespace Selsavia.Core.Repositories
             stopwatch.Start();
 
             var assembly = typeof(BibleRepo).GetTypeInfo().Assembly;
-            List<Passage> inodes = new List<Passage>();
+            List<Passage> passages = new List<Passage>();
 
             using (Stream stream = assembly.GetManifestResourceStream("Selsavia.Core.Passages.ReadingPlan.json"))
             {
                 var text = new StreamReader(stream).ReadToEnd();
-                inodes = JsonConvert.DeserializeObject<List<Passage>>(text);
+                passages = JsonConvert.DeserializeObject<List<Passage>>(text);
 
                 stopwatch.Stop();
             }
-            return inodes;
+            return passages;
         }
 
         async Task<HttpResponseMessage> GetAsync(string requestUri)
@@ -336,9 +336,9 @@ namespace Selsavia.Core.Repositories
             return result;
         }
 
-        async Task<HttpResponseMessage> GetAsync(string requestUri, CancellationToken cts)
+        async Task<HttpResponseMessage> GetAsync(string requestUri, CancellationToken cancellationToken)
         {
-            var result = await ClientManager.Client.GetAsync(requestUri, cts);
+            var result = await ClientManager.Client.GetAsync(requestUri, cancellationToken);
             return result;
         }
 

@@ -139,7 +139,7 @@ namespace Selsavia.Core.ViewModels.Pages
             }
 
             // Sorted by display name, so the list order does not follow the codes.
-            return _langList.OrderBy(country => country.Name).ToList();
+            return _langList.OrderBy(lang => lang.Name).ToList();
         }
 
 

@@ -235,7 +235,7 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
 			{
 				//Countries
 				this.Countries = this.CountryList();
-				var cultInfo = CultureInfo.CurrentCulture.Name.Split('-');
+				var cultureNameParts = CultureInfo.CurrentCulture.Name.Split('-');
 				var codeToFind = "";
 				this.AppLanguages = this.AppLanguagesList();
 				
@@ -249,9 +249,9 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
 					selCountry.First().IsSelected = true;
 					this.SetSelectedCountry(selCountry.First());
 				}
-				else if (cultInfo.Length > 1)
+				else if (cultureNameParts.Length > 1)
 				{
-					codeToFind = cultInfo[1];
+					codeToFind = cultureNameParts[1];
 					var selCountry = Countries.Where(c => c.Code.Contains("-"+codeToFind)).FirstOrDefault();
 
 					// When no country has the region, the selection falls back to "en-GB".
@@ -329,8 +329,8 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
         }
 		public List<CountryViewModel> CountryList()
         {
-            var cal = Mvx.IoCProvider.Resolve<IBibleGlobalizationManager>();
-			return cal.GetCountries();
+            var globalizationManager = Mvx.IoCProvider.Resolve<IBibleGlobalizationManager>();
+			return globalizationManager.GetCountries();
             
         }   
 		public List<LanguageViewModel> AppLanguagesList()
@@ -371,7 +371,7 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
             var portugues = _bigAppLanguages.Where(c => c.Code == "pt-PT").FirstOrDefault();
             retVals.Add(new LanguageViewModel(portugues.Name.FirstCharToUpper(), portugues.Code));
 
-            return retVals.OrderBy(country => country.Name).ToList();
+            return retVals.OrderBy(lang => lang.Name).ToList();
         }
     }
 }

@@ -60,8 +60,8 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs.VideoWall
                 Previews[i].Stop();
 
             var languageConverter = Mvx.IoCProvider.Resolve<Interfaces.ILanguageConverter>();
-            var videoDownloader = Mvx.IoCProvider.Resolve<Interfaces.IRecordedVideoRepo>();
-            _messenger.Publish(new ReportPopupMessage(this, new ReportPopupViewModel(_cloudService, languageConverter, videoDownloader, msg.ItemReportedId)));
+            var recordedVideoRepo = Mvx.IoCProvider.Resolve<Interfaces.IRecordedVideoRepo>();
+            _messenger.Publish(new ReportPopupMessage(this, new ReportPopupViewModel(_cloudService, languageConverter, recordedVideoRepo, msg.ItemReportedId)));
         }
 
         /// <summary>
