@@ -25,7 +25,7 @@ namespace Selsavia.Core.Interfaces
 
         List<Selsavia.Core.ViewModels.Bible.Bible> GetTodaysCachedPassageBibles();
 
-        string GetYouVersionLink(string bibleId);
+        string GetYouVersionLink(string bibleDblId);
 
         /// <summary>
         /// ticks is a string form of the simulated start time.

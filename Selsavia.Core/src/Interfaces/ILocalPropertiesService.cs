@@ -33,7 +33,7 @@ namespace Selsavia.Core.Interfaces
         /// </summary>
         string GetFlowDirection();
 
-        Task SetFlowDirection(string lang);
+        Task SetFlowDirection(string flowDirection);
 
         bool IsThereBibleSelected();
 

@@ -146,11 +146,11 @@ namespace Selsavia.Core.Repositories
             // The read result is not checked; if the read fails, result stays null and
             // deserialisation throws.
             _fileStore.TryReadTextFile(path, out result);
-            RecordedVideo vd = JsonConvert.DeserializeObject<RecordedVideo>(result);
+            RecordedVideo video = JsonConvert.DeserializeObject<RecordedVideo>(result);
 
             //the native path may have changed since it was last saved, so we need to update it (eg: after large app updates or SDK changes)
-            vd.FolderPath = _fileStore.NativePath(_videosFolderName);
-            return vd;
+            video.FolderPath = _fileStore.NativePath(_videosFolderName);
+            return video;
 
         }
     }

@@ -221,21 +221,21 @@ namespace Selsavia.Core.Services
 
         private async Task<User> FindSignedInUserAsync()
         {
-            var users = GetTable<User>();
+            var userTable = GetTable<User>();
             List<User> found;
             switch (_localPropertiesService.GetLoggedWith())
             {
                 case LoginWithService.GOOGLE:
                     var googleId = await SecureStorage.GetAsync("GoogleId");
-                    found = googleId == null ? new List<User>() : await users.ReadItemsAsyncWhere(u => u.GoogleId == googleId);
+                    found = googleId == null ? new List<User>() : await userTable.ReadItemsAsyncWhere(u => u.GoogleId == googleId);
                     break;
                 case LoginWithService.FB:
                     var facebookId = await SecureStorage.GetAsync("FacebookId");
-                    found = facebookId == null ? new List<User>() : await users.ReadItemsAsyncWhere(u => u.FacebookId == facebookId);
+                    found = facebookId == null ? new List<User>() : await userTable.ReadItemsAsyncWhere(u => u.FacebookId == facebookId);
                     break;
                 default:
                     var b2cId = Client.CurrentUser.UserId;
-                    found = await users.ReadItemsAsyncWhere(u => u.B2CId == b2cId);
+                    found = await userTable.ReadItemsAsyncWhere(u => u.B2CId == b2cId);
                     break;
             }
             return found.FirstOrDefault();

@@ -57,7 +57,7 @@ namespace Selsavia.Core.ViewModels.Pages
             // The group name is used as the wall's filter text.
             FilterText = (_communityGroupVM.CommunityGroup.CommunityGroupName);
             // The first load requests 24 videos; Refresh uses the same count.
-            PreInit(24);
+            PreInit(STEPS);
         }
 
         protected override Task<List<VideoPreview>> PreInitGetVideos(int numberToLoad)
@@ -93,7 +93,7 @@ namespace Selsavia.Core.ViewModels.Pages
             // The group is fetched again before the videos reload, so name and membership changes
             // are picked up.
             await ResetCommunityGroup();
-            await Reset(24);
+            await Reset(STEPS);
         }
 
         private async Task ResetCommunityGroup()

@@ -173,13 +173,13 @@ namespace Selsavia.Core.ViewModels.Pages
             if (location != null)
             {
                 // Latitude and longitude joined by a comma and space, e.g. "51.5, -0.12".
-                string latLongSring = $"{location.Latitude}, {location.Longitude}";
+                string latLongString = $"{location.Latitude}, {location.Longitude}";
 
                 var placemarks = await Geocoding.GetPlacemarksAsync(location.Latitude, location.Longitude);
                 var placemark = placemarks?.FirstOrDefault();
                 // With no placemark, country and code are null, so earlier cached values are kept
                 // instead of being cleared.
-                SetLocation(placemark?.CountryName, placemark?.CountryCode, latLongSring);
+                SetLocation(placemark?.CountryName, placemark?.CountryCode, latLongString);
             }
             else
             {

@@ -72,7 +72,7 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
 
             FilterText = Mvx.IoCProvider.Resolve<ILanguageConverter>().Convert("lblShowingAll");
             // The first load asks for 24 videos.
-            PreInit(24);
+            PreInit(STEPS);
         }
 
         protected override void OnStartRecord()
