@@ -31,14 +31,14 @@ namespace Selsavia.Core.Repositories.Sync
             _cloudService = cloudService;
         }
 
-        public virtual async Task PullAsync(string quid = null)
+        public virtual async Task PullAsync(string queryId = null)
 		{
 			// The Azure Mobile Apps client rejects longer incremental-sync query ids, so the id is
 			// cut to its first 49 characters; a null or empty id means a plain pull without
 			// incremental state.
-			if (!string.IsNullOrEmpty(quid) && quid.Length > 49)
+			if (!string.IsNullOrEmpty(queryId) && queryId.Length > 49)
 			{
-				quid = quid.Substring(0, 49);
+				queryId = queryId.Substring(0, 49);
 			}
 
 			// Offline, no client or no logged-in user all end the call with nothing pulled and no
@@ -63,7 +63,7 @@ namespace Selsavia.Core.Repositories.Sync
 			{
 				// A pull first pushes pending local changes, which is why push failures are caught
 				// here.
-				await Table.PullAsync(quid, Table.CreateQuery());
+				await Table.PullAsync(queryId, Table.CreateQuery());
 			}
 			catch (MobileServicePushFailedException ex)
 			{
@@ -80,7 +80,7 @@ namespace Selsavia.Core.Repositories.Sync
 				try
 				{
 					//Login may not have updated client credentials
-					await Table.PullAsync(quid, Table.CreateQuery());
+					await Table.PullAsync(queryId, Table.CreateQuery());
 				}
 				catch (Exception)
 				{
@@ -98,14 +98,14 @@ namespace Selsavia.Core.Repositories.Sync
 		}
 
 		/// <summary>
-		/// Unlike PullAsync, quid must not be null here, because its length is read before any
+		/// Unlike PullAsync, queryId must not be null here, because its length is read before any
 		/// check.
 		/// </summary>
-		public async Task PullAsyncWhere(string quid, Expression<Func<T, bool>> condition)
+		public async Task PullAsyncWhere(string queryId, Expression<Func<T, bool>> condition)
 		{
-			if (quid.Length > 49)
+			if (queryId.Length > 49)
 			{
-				quid = quid.Substring(0, 49);
+				queryId = queryId.Substring(0, 49);
 			}
 
 			if (!CrossConnectivity.Current.IsConnected || _cloudService.Client == null || _cloudService.LoggedUser == null)
@@ -126,7 +126,7 @@ namespace Selsavia.Core.Repositories.Sync
 				// The pull is cancelled after 20000 ms, 20 seconds, so a stalled network cannot
 				// hold the shared lock for good.
 				c.CancelAfter(20000);
-				await Table.PullAsync(quid, Table.Where(condition), c.Token);
+				await Table.PullAsync(queryId, Table.Where(condition), c.Token);
 			}
 			catch (MobileServicePushFailedException pushException)
 			{
@@ -144,7 +144,7 @@ namespace Selsavia.Core.Repositories.Sync
 							{
 								var c = new CancellationTokenSource();
 								c.CancelAfter(20000);
-								await Table.PullAsync(quid, Table.Where(condition), c.Token);
+								await Table.PullAsync(queryId, Table.Where(condition), c.Token);
 							}
 							catch (Exception e)
 							{
@@ -167,7 +167,7 @@ namespace Selsavia.Core.Repositories.Sync
 					{
 						var c = new CancellationTokenSource();
 						c.CancelAfter(20000);
-						await Table.PullAsync(quid, Table.Where(condition), c.Token);
+						await Table.PullAsync(queryId, Table.Where(condition), c.Token);
 					}
 					catch (Exception e)
 					{
@@ -181,7 +181,7 @@ namespace Selsavia.Core.Repositories.Sync
 				try
 				{
 					//Login may not have updated client credentials
-					await Table.PullAsync(quid, Table.Where(condition));
+					await Table.PullAsync(queryId, Table.Where(condition));
 				}
 				catch (Exception)
 				{

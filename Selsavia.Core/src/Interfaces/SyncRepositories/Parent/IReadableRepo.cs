@@ -11,15 +11,15 @@ namespace Selsavia.Core.Interfaces.SyncRepositories.Parent
     public interface IReadableRepo<T>
     {
         /// <summary>
-        /// The quid argument names the pull; null is the default.
+        /// The queryId argument names the pull; null is the default.
         /// </summary>
-        Task PullAsync(string quid = null);
+        Task PullAsync(string queryId = null);
 
         /// <summary>
         /// Pulls only items matching the condition.
         /// </summary>
         Task PullAsyncWhere(
-            string quid,
+            string queryId,
             Expression<Func<T, bool>> condition);
 
         Task<List<T>> GetItemsAsync();
