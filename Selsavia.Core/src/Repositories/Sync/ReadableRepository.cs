@@ -140,17 +140,7 @@ namespace Selsavia.Core.Repositories.Sync
 						// once the queue no longer blocks it.
 						if (error.Status == HttpStatusCode.Conflict)
 						{
-							try
-							{
-								var c = new CancellationTokenSource();
-								c.CancelAfter(20000);
-								await Table.PullAsync(queryId, Table.Where(condition), c.Token);
-							}
-							catch (Exception e)
-							{
-								//offline pull failed
-								System.Diagnostics.Debug.WriteLine(e.Message);
-							}
+							await RetryPullWhereAsync(queryId, condition);
 						}
 					}
 				}
@@ -163,17 +153,7 @@ namespace Selsavia.Core.Repositories.Sync
 					var deletePendingOperations = MobileServiceTableQueryDescription.Parse("__operations");
 					await _cloudService.Client.SyncContext.Store.DeleteAsync(deletePendingOperations);
 					// The pull is retried once here, while the lock is still held.
-					try
-					{
-						var c = new CancellationTokenSource();
-						c.CancelAfter(20000);
-						await Table.PullAsync(queryId, Table.Where(condition), c.Token);
-					}
-					catch (Exception e)
-					{
-						//offline pull failed
-						System.Diagnostics.Debug.WriteLine(e.Message);
-					}
+					await RetryPullWhereAsync(queryId, condition);
 				}
 			}
 			catch (MobileServiceInvalidOperationException)
@@ -195,6 +175,25 @@ namespace Selsavia.Core.Repositories.Sync
 			finally
 			{
 				_cloudService.Lock.Release();
+			}
+		}
+
+		/// <summary>
+		/// One more filtered pull, made while the caller still holds the lock; a failure is only
+		/// logged.
+		/// </summary>
+		private async Task RetryPullWhereAsync(string queryId, Expression<Func<T, bool>> condition)
+		{
+			try
+			{
+				var c = new CancellationTokenSource();
+				c.CancelAfter(20000);
+				await Table.PullAsync(queryId, Table.Where(condition), c.Token);
+			}
+			catch (Exception e)
+			{
+				//offline pull failed
+				System.Diagnostics.Debug.WriteLine(e.Message);
 			}
 		}
 
