@@ -170,14 +170,12 @@ namespace Selsavia.Core.Repositories.Sync.Parent
 			try
 			{
 				await Initialize();
-				// If this returns before WaitAsync, the finally still releases a lock this call
-				// never took.
+				await _cloudService.Lock.WaitAsync();
 				if (ClientManager.Client == null)
 				{
 					return;
 				}
 
-				await _cloudService.Lock.WaitAsync();
 				await Table.UpdateAsync(item);
 			}
 			catch (Exception e)
@@ -195,12 +193,12 @@ namespace Selsavia.Core.Repositories.Sync.Parent
 			try
 			{
 				await Initialize();
+				await _cloudService.Lock.WaitAsync();
 				if (ClientManager.Client == null)
 				{
 					return;
 				}
 
-				await _cloudService.Lock.WaitAsync();
 				await Table.DeleteAsync(item);
 			}
 			catch (Exception e)
