@@ -183,37 +183,45 @@ namespace Selsavia.Core.ViewModels.Pages
             ChoosingLogin = false;
             SigningIn = true;
             IsLoggingIn = true;
-            User user = await _cloudService.SignUpWithGoogle();
-            if (user != null)
+            try
             {
-                // If several users share the id, the first one returned becomes the logged user.
-                List<User> users = await _cloudService.GetTable<User>().ReadItemsAsyncWhere(u => u.GoogleId == user.GoogleId);
-                if (users.Count() > 0)
+                User user = await _cloudService.SignUpWithGoogle();
+                if (user != null)
                 {
-                    _cloudService.LoggedUser = users.FirstOrDefault();
-                    // A UI restart replaces the page, so Close runs only when no restart was
-                    // started.
-                    if (!ReloadUIIfNeeded())
-                        _navigationController.Close(this);
+                    // If several users share the id, the first one returned becomes the logged user.
+                    List<User> users = await _cloudService.GetTable<User>().ReadItemsAsyncWhere(u => u.GoogleId == user.GoogleId);
+                    if (users.Count() > 0)
+                    {
+                        _cloudService.LoggedUser = users.FirstOrDefault();
+                        // A UI restart replaces the page, so Close runs only when no restart was
+                        // started.
+                        if (!ReloadUIIfNeeded())
+                            _navigationController.Close(this);
+                    }
+                    else
+                    {
+                        // The popup is published and not awaited. Continue goes to profile creation
+                        // with the social user, and cancel returns to the provider choice.
+                        _mvxMessenger.Publish(new BooleanChoosePopupMessage(this, new BooleanChoosePopupViewModel(
+                            _languageConverter.Convert("lblRegNeeded"),
+                            _languageConverter.Convert("lblRegWithThisAccount"),
+                            _languageConverter.Convert("lblContinueRegistering"),
+                            _languageConverter.Convert("lblCancelRegistering"),
+                            new MvxCommand(() => ProcedeToRegistration(user)),
+                            new MvxCommand(SwitchAccount)))
+                        { Context = MessageContext.RegistrationMessage });
+                    }
                 }
                 else
                 {
-                    // The popup is published and not awaited. Continue goes to profile creation
-                    // with the social user, and cancel returns to the provider choice.
-                    _mvxMessenger.Publish(new BooleanChoosePopupMessage(this, new BooleanChoosePopupViewModel(
-                        _languageConverter.Convert("lblRegNeeded"),
-                        _languageConverter.Convert("lblRegWithThisAccount"),
-                        _languageConverter.Convert("lblContinueRegistering"),
-                        _languageConverter.Convert("lblCancelRegistering"),
-                        new MvxCommand(() => ProcedeToRegistration(user)),
-                        new MvxCommand(SwitchAccount)))
-                    { Context = MessageContext.RegistrationMessage });
+                    // A null user means sign-up gave no account, so the provider choice is shown
+                    // again.
+                    ChoosingLogin = true;
                 }
             }
-            else
+            catch (Exception)
             {
-                // A null user means sign-up gave no account, so the provider choice is shown
-                // again.
+                // A failed sign-up or lookup returns to the provider choice, as a null user does.
                 ChoosingLogin = true;
             }
             // Reached on every path, including right after the popup is published, so the busy
@@ -264,29 +272,36 @@ namespace Selsavia.Core.ViewModels.Pages
             SigningIn = true;
             IsLoggingIn = true;
             // Same flow as GoogleLogin, matching on the Facebook id instead.
-            User user = await _cloudService.SignUpWithFacebook();
-            if (user != null)
+            try
             {
-                List<User> users = await _cloudService.GetTable<User>().ReadItemsAsyncWhere(u => u.FacebookId == user.FacebookId);
-                if (users.Count() > 0)
+                User user = await _cloudService.SignUpWithFacebook();
+                if (user != null)
                 {
-                    _cloudService.LoggedUser = users.FirstOrDefault();
-                    if (!ReloadUIIfNeeded())
-                        _navigationController.Close(this);
+                    List<User> users = await _cloudService.GetTable<User>().ReadItemsAsyncWhere(u => u.FacebookId == user.FacebookId);
+                    if (users.Count() > 0)
+                    {
+                        _cloudService.LoggedUser = users.FirstOrDefault();
+                        if (!ReloadUIIfNeeded())
+                            _navigationController.Close(this);
+                    }
+                    else
+                    {
+                        _mvxMessenger.Publish(new BooleanChoosePopupMessage(this, new BooleanChoosePopupViewModel(
+                            _languageConverter.Convert("lblRegNeeded"),
+                            _languageConverter.Convert("lblRegWithThisAccount"),
+                            _languageConverter.Convert("lblContinueRegistering"),
+                            _languageConverter.Convert("lblCancelRegistering"),
+                            new MvxCommand(() => ProcedeToRegistration(user)),
+                            new MvxCommand(SwitchAccount)))
+                        { Context = MessageContext.RegistrationMessage });
+                    }
                 }
                 else
                 {
-                    _mvxMessenger.Publish(new BooleanChoosePopupMessage(this, new BooleanChoosePopupViewModel(
-                        _languageConverter.Convert("lblRegNeeded"),
-                        _languageConverter.Convert("lblRegWithThisAccount"),
-                        _languageConverter.Convert("lblContinueRegistering"),
-                        _languageConverter.Convert("lblCancelRegistering"),
-                        new MvxCommand(() => ProcedeToRegistration(user)),
-                        new MvxCommand(SwitchAccount)))
-                    { Context = MessageContext.RegistrationMessage });
+                    ChoosingLogin = true;
                 }
             }
-            else
+            catch (Exception)
             {
                 ChoosingLogin = true;
             }
