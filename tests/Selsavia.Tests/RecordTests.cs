@@ -95,6 +95,33 @@ namespace Selsavia.Tests
                 record.BackCommand.Execute();
             });
             await _app.WaitUntil(() => AppFixture.ShownPage is HomeTabPage, "home");
+
+            // A selected Bible that the library no longer lists still records into review, without Bible ids.
+            var local = AppFixture.Resolve<ILocalPropertiesService>();
+            var selected = await _app.OnMain(() => local.GetBibleSelected());
+            try
+            {
+                await _app.OnMain(() => local.SetBibleSelected("no-longer-listed-01"));
+                await _app.OnMain(() => HomeTabViewModel.Instance.StartRecordCommand.Execute());
+                page = await _app.WaitForPage<RecordPage>();
+                record = await _app.OnMain(() => (RecordViewModel)((BindableObject)page).BindingContext);
+                await _app.WaitUntil(() => record.IsError, "the verse error");
+                await _app.OnMain(() => record.RecordCommand.Execute());
+                await _app.WaitUntil(() => record.RecordingStatus == RecordingStatus.Recording, "recording");
+                await _app.OnMain(() => record.RecordCommand.Execute());
+                var reviewPage = await _app.WaitForPage<ReviewPage>();
+                var review = await _app.OnMain(() => (ReviewViewModel)((BindableObject)reviewPage).BindingContext);
+                await _app.OnMain(() =>
+                {
+                    Assert.Null(review.RecordedVideo.BibleVersionId);
+                    review.DiscardCommand.Execute();
+                });
+                await _app.WaitUntil(() => AppFixture.ShownPage is HomeTabPage, "home after discard");
+            }
+            finally
+            {
+                await _app.OnMain(() => local.SetBibleSelected(selected));
+            }
         }
 
         [Fact]

@@ -50,11 +50,9 @@ namespace Selsavia.Core.ViewModels.Pages
 
         async Task Init()
         {
-            // This call sits outside the try, so a failure here is not caught and never sets
-            // IsError.
-            _bible = await _bibleRepo.GetBible(_localPropertiesService.GetBibleSelected());
             try
             {
+                _bible = await _bibleRepo.GetBible(_localPropertiesService.GetBibleSelected());
                 // _bible may be null, in which case a null id is passed on.
                 Reading r = await _bibleRepo.GetTodaysVerse(_bible?.Id);
                 if (r.Status == VerseStatus.OK)
@@ -143,7 +141,7 @@ namespace Selsavia.Core.ViewModels.Pages
 
         /// <summary>
         /// Setting this stamps the video with user, Bible, verse and device details, then opens
-        /// review. _bible must already be loaded, or the stamping throws.
+        /// review. Without a loaded _bible the Bible and language ids stay null.
         /// </summary>
         Models.RecordedVideo _recordedVideoForUpload;
         public Models.RecordedVideo RecordedVideoForUpload
@@ -155,8 +153,8 @@ namespace Selsavia.Core.ViewModels.Pages
                 _recordedVideoForUpload.UserId = _cloudService.LoggedUser.Id;
                 _recordedVideoForUpload.UserName = _cloudService.LoggedUser.Username;
                 _recordedVideoForUpload.RecordedAt = DateTimeOffset.Now;
-                _recordedVideoForUpload.BibleVersionId = _bible.Id;
-                _recordedVideoForUpload.LangugeId = _bible.Language.Name;
+                _recordedVideoForUpload.BibleVersionId = _bible?.Id;
+                _recordedVideoForUpload.LangugeId = _bible?.Language.Name;
                 _recordedVideoForUpload.VerseId = _bibleRepo.GetTodaysPassageReference();
                 _recordedVideoForUpload.Platform = DeviceInfo.Platform.ToString();
                 _recordedVideoForUpload.Manufacturer = DeviceInfo.Manufacturer.ToString();

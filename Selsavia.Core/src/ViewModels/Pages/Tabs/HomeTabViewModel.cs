@@ -407,9 +407,9 @@ namespace Selsavia.Core.ViewModels.Pages.Tabs
         {
             IsLoading = true;
             _today = _bibleRepo.TodayWithTesterOffset();
-            Bible = await _bibleRepo.GetBible(_localPropertiesService.GetBibleSelected());
             try
             {
+                Bible = await _bibleRepo.GetBible(_localPropertiesService.GetBibleSelected());
                 // UI tests bypass the stored selection and load the passage for the id they set.
                 if (IsInUiTest)
                 {
