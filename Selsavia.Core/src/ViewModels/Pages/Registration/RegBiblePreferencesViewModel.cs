@@ -301,7 +301,7 @@ namespace Selsavia.Core.ViewModels.Pages.Registration
 			}
 			catch (Exception e)
 			{
-
+				Log.Error(e, "Loading the Bible preferences failed");
 			}
 		}
 		
