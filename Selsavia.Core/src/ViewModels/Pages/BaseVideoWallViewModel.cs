@@ -514,6 +514,7 @@ namespace Selsavia.Core.ViewModels.Pages
             }
             catch (Exception ex)
             {
+                Crashes.TrackError(ex);
             }
             finally // Ensure that we stop the "loading more" indicator
             {
