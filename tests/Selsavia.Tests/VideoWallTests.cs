@@ -226,9 +226,19 @@ namespace Selsavia.Tests
                 await OnMain(() => page.Init());
                 await _app.WaitUntil(() => wall.VolumeToastVisible && page.FindByName<Grid>("_volumeToast").IsVisible, "the volume toast");
 
-                // The tile's GIF loads from Azurite, then its audio streams into the registered player and loops.
+                // The tile's GIF loads from Azurite (sound off), then its audio streams into the registered player and loops.
+                await OnMain(() => wall.SwitchSoundCommand.Execute());
                 await OnMain(() => new VideoPreviewCell { BindingContext = tile });
                 await _app.WaitUntil(() => tile.GifLoaded, "the GIF");
+                // An audio download that fails once is tried again at the next play.
+                var blob = CloudStorageAccount.DevelopmentStorageAccount.CreateCloudBlobClient().GetContainerReference("incoming").GetBlockBlobReference(mine + ".mp4");
+                await blob.DeleteAsync();
+                await OnMain(() => wall.SwitchSoundCommand.Execute());
+                await Task.Delay(2000);
+                Assert.DoesNotContain(tile.AudioUrl, VideoPreview.Played);
+                await blob.UploadFromByteArrayAsync(Clip, 0, Clip.Length);
+                await OnMain(() => wall.SwitchSoundCommand.Execute());
+                await OnMain(() => wall.SwitchSoundCommand.Execute());
                 await _app.WaitUntil(() => VideoPreview.Played.Contains(tile.AudioUrl), "the tile's audio", 15);
 
                 // The sound switch pauses every tile, and turns them on again.

@@ -456,8 +456,8 @@ namespace Selsavia.Core.ViewModels
         }
         #region Audio
         /// <summary>
-        /// Creates the player once and streams the audio into it; _audioLoaded reports whether Load
-        /// succeeded and stays false on any request failure.
+        /// Creates the player and streams the audio into it; _audioLoaded reports whether Load
+        /// succeeded and stays false on any request failure, which drops the player again.
         /// </summary>
         private async Task InitAudio()
         {
@@ -494,6 +494,9 @@ namespace Selsavia.Core.ViewModels
                 catch (Exception)
                 {
                     _audioLoaded = false;
+                    // The player is dropped so that the next PlayAudio downloads again.
+                    _audioPlayer?.Dispose();
+                    _audioPlayer = null;
                 }
             }
         }
@@ -530,7 +533,7 @@ namespace Selsavia.Core.ViewModels
                 return;
 
             // Loading runs off the calling thread; exceptions inside are swallowed, so a failed
-            // download just leaves the tile silent.
+            // download leaves the tile silent until the next call.
             await Task.Run(async () =>
             {
                 try
