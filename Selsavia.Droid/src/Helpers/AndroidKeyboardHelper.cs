@@ -1,6 +1,7 @@
 using Android.App;
 using Android.Content;
 using Android.Views.InputMethods;
+using Plugin.CurrentActivity;
 using Selsavia.Helpers;
 
 [assembly: Xamarin.Forms.Dependency(typeof(Selsavia.Droid.Helpers.AndroidKeyboardHelper))]
@@ -10,12 +11,12 @@ namespace Selsavia.Droid.Helpers
     public class AndroidKeyboardHelper : IKeyboardHelper
     {
         /// <summary>
-        /// Hides the soft keyboard and clears focus. Does nothing unless the input method manager
-        /// is available and Application.Context is an Activity.
+        /// Hides the soft keyboard and clears focus in the current activity. Does nothing unless the
+        /// input method manager is available and an activity is current.
         /// </summary>
         public void HideKeyboard()
         {
-            var context = Application.Context;
+            var context = (Context)CrossCurrentActivity.Current.Activity ?? Application.Context;
             var inputMethodManager = context.GetSystemService(Context.InputMethodService) as InputMethodManager;
 
             if (inputMethodManager != null && context is Activity)
